@@ -1,0 +1,574 @@
+using System;
+using System.Text;
+using System.Runtime.Serialization;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using System.Globalization;
+namespace Zenvatra.MatrixLibrary
+{
+	[Serializable()]
+	public partial class CSparseMatrix : ICloneable, IDisposable, ISerializable
+	{
+		/// <summary>
+		/// All fields are marked NonSerialized, so the default serializer writes none of them; the
+		/// serialization constructor rebuilds the object through InitSer.
+		/// </summary>
+		[NonSerialized()]
+		internal int mRows;
+
+		[NonSerialized()]
+		internal int mCols;
+
+		[NonSerialized()]
+		internal int mCells;
+
+		/// <summary>
+		/// These three native buffers belong to this instance. FreeNativeMemory releases them and
+		/// sets each pointer to null.
+		/// </summary>
+		[NonSerialized()]
+		internal unsafe _NML_Complex* values;
+
+		[NonSerialized()]
+		internal unsafe int* rowPointers;
+
+		[NonSerialized()]
+		internal unsafe int* columnIndices;
+
+		[NonSerialized()]
+		internal bool _disposed;
+
+		[NonSerialized()]
+		internal float _growFactor;
+
+		[NonSerialized()]
+		internal bool _hermitian;
+
+		object ICloneable.Clone()
+		{
+			return new CSparseMatrix(this);
+		}
+
+		public CSparseMatrix(int size, [MarshalAs(UnmanagedType.U1)] bool hermitian, int capacity, float growFactor)
+		{
+			Init(size, size, capacity, growFactor, hermitian);
+		}
+
+		public CSparseMatrix(int size, [MarshalAs(UnmanagedType.U1)] bool hermitian): this(size, hermitian, 100, 1.2f)
+		{
+		}
+
+		public CSparseMatrix(int rows, int cols, int capacity, float growFactor)
+		{
+			Init(rows, cols, capacity, growFactor, false);
+		}
+
+		public CSparseMatrix(int rows, int cols, int capacity): this(rows, cols, capacity, 1.2f)
+		{
+		}
+
+		public CSparseMatrix(int rows, int cols): this(rows, cols, 100, 1.2f)
+		{
+		}
+
+		/// <summary>
+		/// The parameterless form makes a 1 x 1 matrix with room for one cell.
+		/// </summary>
+		public CSparseMatrix(): this(1, 1, 1, 1.2f)
+		{
+		}
+
+		protected CSparseMatrix(SerializationInfo info, StreamingContext context)
+		{
+			InitSer(info);
+		}
+
+		~CSparseMatrix()
+		{
+			Dispose(false);
+		}
+
+		internal virtual bool IsSymmetricInt
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// This is skipped once Dispose(true) has set _disposed. Each pointer is nulled right after
+		/// it is freed, so no field keeps a released address.
+		/// </summary>
+		private unsafe void FreeNativeMemory()
+		{
+			if (!_disposed)
+			{
+				Module1._free_mem_int(rowPointers);
+				rowPointers = null;
+				Module1._free_mem_int(columnIndices);
+				columnIndices = null;
+				Module1._free_mem_int(values);
+				values = null;
+			}
+		}
+
+		public virtual int Rows
+		{
+			get
+			{
+				return mRows;
+			}
+		}
+
+		public virtual int Cols
+		{
+			get
+			{
+				return mCols;
+			}
+		}
+
+		public float GrowFactor
+		{
+			get
+			{
+				return _growFactor;
+			}
+			set
+			{
+				// The grow factor is clamped to the range [1, 4]. For example, 0.5 becomes 1, 5
+				// becomes 4, and 1.5 stays 1.5.
+				_growFactor = Math.Max(Math.Min(4f, value), 1f);
+			}
+		}
+
+		public int Capacity
+		{
+			get
+			{
+				return mCells;
+			}
+		}
+
+		public bool Hermitian
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return _hermitian;
+			}
+			// Setting this only changes the flag; the stored values are left as they are.
+			[param: MarshalAs(UnmanagedType.U1)]
+			set
+			{
+				_hermitian = value;
+			}
+		}
+
+		/// <summary>
+		/// Unary plus returns a copy made by the copy constructor, never the same instance.
+		/// </summary>
+		public static CSparseMatrix operator +(CSparseMatrix A)
+		{
+			return new CSparseMatrix(A);
+		}
+
+		public static CSparseMatrix operator +(CSparseMatrix A, CSparseMatrix B)
+		{
+			return CSparseMatrix.Add(A, System.Numerics.Complex.One, TransposeMode.NotTransposed, B);
+		}
+
+		/// <summary>
+		/// Negation scales A by -1 and returns a new matrix.
+		/// </summary>
+		public static CSparseMatrix operator -(CSparseMatrix A)
+		{
+			System.Numerics.Complex b = -System.Numerics.Complex.One;
+			return CSparseMatrix.Multiply(A, b);
+		}
+
+		/// <summary>
+		/// Subtraction is computed as A + (-1)·B.
+		/// </summary>
+		public static CSparseMatrix operator -(CSparseMatrix A, CSparseMatrix B)
+		{
+			System.Numerics.Complex b = -System.Numerics.Complex.One;
+			return CSparseMatrix.Add(A, b, TransposeMode.NotTransposed, B);
+		}
+
+		public static CSparseMatrix operator *(CSparseMatrix A, CSparseMatrix B)
+		{
+			return CSparseMatrix.Multiply(TransposeMode.NotTransposed, A, B);
+		}
+
+		public static CMatrix operator *(CSparseMatrix A, CMatrix B)
+		{
+			int rows = A.mRows;
+			int cols = B.mCols;
+			// The result has A.Rows rows and B.Cols columns.
+			CMatrix result = new CMatrix(rows, cols);
+			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, B, System.Numerics.Complex.Zero, result);
+			return result;
+		}
+
+		/// <summary>
+		/// x·A is computed as the transpose of A times x, so the result has A.Cols entries.
+		/// </summary>
+		public static CVector operator *(CVector x, CSparseMatrix A)
+		{
+			int size = A.mCols;
+			CVector result = new CVector(size);
+			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.Transposed, A, x, System.Numerics.Complex.Zero, result);
+			return result;
+		}
+
+		public static CVector operator *(CSparseMatrix A, CVector x)
+		{
+			int size = A.mRows;
+			CVector result = new CVector(size);
+			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, x, System.Numerics.Complex.Zero, result);
+			return result;
+		}
+
+		public static CSparseMatrix operator *(System.Numerics.Complex scalar, CSparseMatrix A)
+		{
+			return CSparseMatrix.Multiply(A, scalar);
+		}
+
+		public static CSparseMatrix operator *(CSparseMatrix A, System.Numerics.Complex scalar)
+		{
+			return CSparseMatrix.Multiply(A, scalar);
+		}
+
+		/// <summary>
+		/// Equality means agreement within 1e-9, not the same reference. A null left operand throws
+		/// NullReferenceException.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool operator ==(CSparseMatrix A, CSparseMatrix B)
+		{
+			return A.IsEqual(B, 1e-09);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool operator !=(CSparseMatrix A, CSparseMatrix B)
+		{
+			return !A.IsEqual(B, 1e-09);
+		}
+
+		public static CSparseMatrix Add(CSparseMatrix A, CSparseMatrix B)
+		{
+			return CSparseMatrix.Add(A, System.Numerics.Complex.One, TransposeMode.NotTransposed, B);
+		}
+
+		public static CSparseMatrix Subtract(CSparseMatrix A, CSparseMatrix B)
+		{
+			System.Numerics.Complex b = -System.Numerics.Complex.One;
+			return CSparseMatrix.Add(A, b, TransposeMode.NotTransposed, B);
+		}
+
+		public static CVector Multiply(CSparseMatrix A, CVector x)
+		{
+			int size = A.mRows;
+			CVector result = new CVector(size);
+			System.Numerics.Complex c = System.Numerics.Complex.Zero;
+			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, x, c, result);
+			return result;
+		}
+
+		public static CVector Multiply(CVector x, CSparseMatrix A)
+		{
+			int size = A.mCols;
+			CVector result = new CVector(size);
+			System.Numerics.Complex c = System.Numerics.Complex.Zero;
+			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.Transposed, A, x, c, result);
+			return result;
+		}
+
+		public static CMatrix Multiply(CSparseMatrix A, CMatrix B)
+		{
+			int rows = A.mRows;
+			int cols = B.mCols;
+			CMatrix result = new CMatrix(rows, cols);
+			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, B, System.Numerics.Complex.Zero, result);
+			return result;
+		}
+
+		public static CSparseMatrix Multiply(CSparseMatrix A, CSparseMatrix B)
+		{
+			return CSparseMatrix.Multiply(TransposeMode.NotTransposed, A, B);
+		}
+
+		public static CSparseMatrix Negate(CSparseMatrix A)
+		{
+			System.Numerics.Complex b = -System.Numerics.Complex.One;
+			return CSparseMatrix.Multiply(A, b);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsEqual(CSparseMatrix matrix)
+		{
+			return this.IsEqual(matrix, 1e-09);
+		}
+
+		/// <summary>
+		/// Both matrices are walked in CompareOrder order. An entry stored in only one of them
+		/// still counts as equal if its magnitude is at most tol. For example, a stored 1e-12
+		/// matches an absent entry. Rows and Cols are not compared.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsEqual(CSparseMatrix matrix, double tolerance)
+		{
+			// A negative tolerance is treated as its absolute value.
+			double tol = Math.Abs(tolerance);
+			CSparseMatrixEnum thisEnum = new CSparseMatrixEnum(this);
+			CSparseMatrixEnum otherEnum = new CSparseMatrixEnum(matrix);
+			bool hasThis = thisEnum.MoveNext();
+			bool hasOther = otherEnum.MoveNext();
+			CSparseMatrixElement thisElement = (CSparseMatrixElement)(thisEnum.Current);
+			CSparseMatrixElement otherElement = (CSparseMatrixElement)(otherEnum.Current);
+			while (hasThis && hasOther)
+			{
+				int order = CSparseMatrixElement.CompareOrder(thisElement, otherElement);
+				// -1 means this element comes first and has no counterpart in the other matrix, so
+				// it must be near zero.
+				if (order == -1)
+				{
+					if (System.Numerics.Complex.Abs(thisElement.Value) > tol)
+					{
+						return false;
+					}
+					hasThis = thisEnum.MoveNext();
+					if (hasThis)
+					{
+						thisElement = (CSparseMatrixElement)(thisEnum.Current);
+					}
+				}
+				else if (order == 0)
+				{
+					System.Numerics.Complex otherValue = otherElement.Value;
+					if (System.Numerics.Complex.Abs(thisElement.Value - otherValue) > tol)
+					{
+						return false;
+					}
+					hasThis = thisEnum.MoveNext();
+					if (hasThis)
+					{
+						thisElement = (CSparseMatrixElement)(thisEnum.Current);
+					}
+					hasOther = otherEnum.MoveNext();
+					if (hasOther)
+					{
+						otherElement = (CSparseMatrixElement)(otherEnum.Current);
+					}
+				}
+				else if (order == 1)
+				{
+					if (System.Numerics.Complex.Abs(otherElement.Value) > tol)
+					{
+						return false;
+					}
+					hasOther = otherEnum.MoveNext();
+					if (hasOther)
+					{
+						otherElement = (CSparseMatrixElement)(otherEnum.Current);
+					}
+				}
+			}
+			// Whatever is left in either matrix once the other runs out must also be within tol.
+			while (hasThis)
+			{
+				if (System.Numerics.Complex.Abs(thisElement.Value) > tol)
+				{
+					return false;
+				}
+				hasThis = thisEnum.MoveNext();
+				if (hasThis)
+				{
+					thisElement = (CSparseMatrixElement)(thisEnum.Current);
+				}
+			}
+			while (hasOther)
+			{
+				if (System.Numerics.Complex.Abs(otherElement.Value) > tol)
+				{
+					return false;
+				}
+				hasOther = otherEnum.MoveNext();
+				if (hasOther)
+				{
+					otherElement = (CSparseMatrixElement)(otherEnum.Current);
+				}
+			}
+			return true;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool Equals(object obj)
+		{
+			// Returns false for null or for any object that is not a CSparseMatrix; otherwise it
+			// uses the same 1e-9 tolerance as ==.
+			CSparseMatrix other = obj as CSparseMatrix;
+			return !ReferenceEquals(other, null) && IsEqual(other, 1e-09);
+		}
+
+		public CSparseMatrix Clone()
+		{
+			return new CSparseMatrix(this);
+		}
+
+		/// <summary>
+		/// The default tolerance for dropping entries is 1e-15.
+		/// </summary>
+		public void RemoveZeros()
+		{
+			RemoveZeros(1e-15, true);
+		}
+
+		public void RemoveZeros(double tolerance)
+		{
+			RemoveZeros(tolerance, true);
+		}
+
+		/// <summary>
+		/// The defaults are density 0.01 and values between 1 and 10.
+		/// </summary>
+		public void FillRandom()
+		{
+			FillRandom(0.01, 1.0, 10.0, 0);
+		}
+
+		public void FillRandom(double density)
+		{
+			FillRandom(density, 1.0, 10.0, 0);
+		}
+
+		public void FillRandom(double density, double lowerBound, double upperBound)
+		{
+			FillRandom(density, lowerBound, upperBound, 0);
+		}
+
+		public override string ToString()
+		{
+			// rightBorder also serves as endMatrix, so the last row closes the same way as the
+			// others.
+			string @rightBorder = " |\n", leftBorder = "| ", separator = " ", format = "F3";
+			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, rightBorder, @rightBorder);
+		}
+
+		public string ToString(string format)
+		{
+			string @rightBorder = " |\n", leftBorder = "| ", separator = " ";
+			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, @rightBorder, @rightBorder);
+		}
+
+		public string ToString(string format, string separator)
+		{
+			string @rightBorder = " |\n", leftBorder = "| ";
+			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, @rightBorder, @rightBorder);
+		}
+
+		public string ToString(string format, string separator, string leftBorder, string rightBorder, string endMatrix)
+		{
+			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, rightBorder, endMatrix);
+		}
+
+		public string ToString(IFormatProvider provider, string format)
+		{
+			// Unlike the other overloads, rows here end with "|\n", with no space before the bar.
+			string @rightBorder = "|\n";
+			return ToString(provider, format, " ", "| ", @rightBorder, @rightBorder);
+		}
+
+		public string ToString(IFormatProvider provider, string format, string separator, string leftBorder, string rightBorder, string endMatrix)
+		{
+			StringBuilder output;
+			int i;
+			int j;
+			// One width is shared by every column: the longest formatted real or imaginary part
+			// over all cells, zeros included. Every cell is read through the indexer.
+			int width = 0;
+			for (int col = 0; col < mCols; col++)
+			{
+				for (int row = 0; row < mRows; row++)
+				{
+					System.Numerics.Complex tmp = this[row, col];
+					width = Math.Max(width, Math.Max((tmp.Real).ToString(format, provider).Length, (tmp.Imaginary).ToString(format, provider).Length));
+				}
+			}
+			int separatorsLength = separator.Length * (mCols - 1);
+			int innerLength = leftBorder.Length + separatorsLength;
+			// This is the initial StringBuilder capacity. Each cell takes two padded numbers plus
+			// four characters "(", ",", "i)". For example, with 3 columns, width 6, separator " ",
+			// left "| " and right " |\n": 3 + 3·8·2 + 2 + 2 = 55, which is exactly one row.
+			int rowLength = rightBorder.Length + mCols * (width + 2) * 2 + innerLength;
+			output = new StringBuilder(endMatrix.Length + mRows * rowLength);
+			j = 0;
+			// With zero rows, the output is only endMatrix.
+			if (j < mRows)
+			{
+				do
+				{
+					output.Append(leftBorder);
+					i = 0;
+					// Every cell except the last is followed by the separator; the last cell is
+					// written after the loop without one.
+					if (i < mCols - 1)
+					{
+						do
+						{
+							output.Append("(");
+							output.Append((this[j, i].Real).ToString(format, provider).PadLeft(width));
+							output.Append(",");
+							output.Append((this[j, i].Imaginary).ToString(format, provider).PadLeft(width));
+							output.Append("i)");
+							output.Append(separator);
+							++i;
+						}
+						while (i < mCols - 1);
+					}
+					output.Append("(");
+					output.Append((this[j, i].Real).ToString(format, provider).PadLeft(width));
+					output.Append(",");
+					output.Append((this[j, i].Imaginary).ToString(format, provider).PadLeft(width));
+					output.Append("i)");
+					// rightBorder goes only between rows; the last row is closed by endMatrix.
+					if (j < mRows - 1)
+					{
+						output.Append(rightBorder);
+					}
+					++j;
+				}
+				while (j < mRows);
+			}
+			output.Append(endMatrix);
+			return output.ToString();
+		}
+
+		[HandleProcessCorruptedStateExceptions()]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			// Only an explicit Dispose sets _disposed, so later Dispose calls do not free the
+			// buffers again.
+			if (disposing)
+			{
+				FreeNativeMemory();
+				_disposed = true;
+			}
+			else
+			{
+				FreeNativeMemory();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			// Suppressing finalization after the free keeps the finalizer from running it a second
+			// time.
+			GC.SuppressFinalize(this);
+		}
+	}
+}

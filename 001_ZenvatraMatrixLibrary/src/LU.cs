@@ -1,0 +1,105 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace Zenvatra.MatrixLibrary
+{
+	/// <summary>
+	/// Keeps the LU factors and pivot indices in native memory that is freed on dispose.
+	/// </summary>
+	public class LU : IDisposable
+	{
+		private unsafe double* a;
+
+		private unsafe int* ipiv;
+
+		private int mRows;
+
+		private int mCols;
+
+		private int mCells;
+
+		/// <summary>
+		/// Holds the info code from the factorization; IsSingular reports any nonzero value as
+		/// singular.
+		/// </summary>
+		private int np;
+
+		private int inf;
+
+		private bool _disposed;
+
+		private void ij()
+		{
+			this.ik();
+			this._disposed = true;
+		}
+
+		private unsafe void ik()
+		{
+			// Without this guard, a second dispose would free a and ipiv again.
+			if (!this._disposed)
+			{
+				NativeMethods._free_mem_int(this.a);
+				this.a = null;
+				NativeMethods._free_mem_int(this.ipiv);
+				this.ipiv = null;
+			}
+		}
+
+		public int Rows
+		{
+			get
+			{
+				return this.mRows;
+			}
+		}
+
+		public int Cols
+		{
+			get
+			{
+				return this.mCols;
+			}
+		}
+
+		public bool IsSingular
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				bool flag;
+				// Any nonzero info code, positive or negative, is reported as singular.
+				if (this.inf == 0)
+				{
+					flag = false;
+				}
+				else
+				{
+					flag = true;
+				}
+				return flag;
+			}
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		{
+			if (b)
+			{
+				this.ik();
+				this._disposed = true;
+			}
+			else
+			{
+				this.ik();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+
+namespace Zenvatra.MatrixLibrary.Licensing
+{
+    internal sealed class NodeList : ItemCollection
+    {
+        public NodeList()
+        {
+        }
+
+        public Node this[int index]
+        {
+            get
+            {
+                // The 'as' cast yields null instead of throwing when the stored item is not a
+                // Node, so callers may get null even for an occupied position.
+                return f()[index] as Node;
+            }
+            set
+            {
+                f()[index] = value;
+            }
+        }
+
+        public int Add5(Node node)
+        {
+            return f().Add(node);
+        }
+
+        public void AddRange(Node[] nodes)
+        {
+            // A null array is ignored rather than rejected, so nothing is added and no error is
+            // raised.
+            if (nodes == null)
+            {
+                return;
+            }
+            foreach (Node node in nodes)
+            {
+                this.Add5(node);
+            }
+        }
+
+        public void AddRange(NodeList nodes)
+        {
+            // A null list is ignored the same way; otherwise nodes go through Add5 one at a time,
+            // keeping their order.
+            if (nodes == null)
+            {
+                return;
+            }
+            foreach (Node node in nodes)
+            {
+                this.Add5(node);
+            }
+        }
+
+        public void Insert6(int index, Node node)
+        {
+            f().Insert(index, node);
+        }
+
+        public void Remove6(Node node)
+        {
+            f().Remove(node);
+        }
+
+        public void CopyTo6(Node[] array, int index)
+        {
+            f().CopyTo(array, index);
+        }
+
+        public int IndexOf6(Node node)
+        {
+            return f().IndexOf(node);
+        }
+
+        public bool Contains5(Node node)
+        {
+            return f().Contains(node);
+        }
+    }
+}

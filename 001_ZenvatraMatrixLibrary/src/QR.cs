@@ -1,0 +1,82 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace Zenvatra.MatrixLibrary
+{
+	/// <summary>
+	/// Owns three native buffers, a, tau and jpvt, which are freed together.
+	/// </summary>
+	public class QR : IDisposable
+	{
+		private int mRows;
+
+		private int mCols;
+
+		private int mCells;
+
+		private unsafe double* a;
+
+		private unsafe double* tau;
+
+		private unsafe int* jpvt;
+
+		private bool _disposed;
+
+		private void il()
+		{
+			this.im();
+			this._disposed = true;
+		}
+
+		private unsafe void im()
+		{
+			// Freeing each buffer only once depends on this guard together with the flag that il
+			// sets.
+			if (!this._disposed)
+			{
+				NativeMethods._free_mem_int(this.a);
+				this.a = null;
+				NativeMethods._free_mem_int(this.tau);
+				this.tau = null;
+				NativeMethods._free_mem_int(this.jpvt);
+				this.jpvt = null;
+			}
+		}
+
+		public int Rows
+		{
+			get
+			{
+				return this.mRows;
+			}
+		}
+
+		public int Cols
+		{
+			get
+			{
+				return this.mCols;
+			}
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		{
+			if (b)
+			{
+				this.il();
+			}
+			else
+			{
+				this.im();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

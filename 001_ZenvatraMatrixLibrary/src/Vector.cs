@@ -1,0 +1,352 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Globalization;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using System.Security;
+using System.Xml.Serialization;
+
+namespace Zenvatra.MatrixLibrary
+{
+    [Serializable]
+    public partial class Vector : ICloneable, ISerializable, IDisposable
+    {
+        /// <summary>
+        /// Element count of the native buffer at Data; every BLAS call and copy in this class uses
+        /// it as the length.
+        /// </summary>
+        [NonSerialized]
+        private int mCells;
+
+        [NonSerialized]
+        private bool _disposed;
+
+        /// <summary>
+        /// Unmanaged buffer owned by this vector and freed by Dispose, so copying the pointer to
+        /// another object shares that memory.
+        /// </summary>
+        [NonSerialized]
+        internal unsafe double* Data;
+
+        object System.ICloneable.Clone()
+        {
+            return Clone();
+        }
+
+        /// <summary>
+        /// Copies the managed array into a freshly allocated native buffer, so later changes to the
+        /// array do not reach the vector.
+        /// </summary>
+        public unsafe Vector(double[] array)
+        {
+            double* RuntimeInformation;
+            this.mCells = array.Length;
+            int num = this.mCells;
+            // Size is checked before allocating so an oversized request throws instead of reaching
+            // the native allocator.
+            if (num > NmlConfiguration.MaxSize)
+            {
+                throw new InvalidSizeException();
+            }
+            RuntimeInformation = NativeMethods._malloc_double((ulong)num);
+            this.Data = RuntimeInformation;
+            IntPtr intPtr = new IntPtr((void*)this.Data);
+            Marshal.Copy(array, 0, intPtr, this.mCells);
+        }
+
+        /// <summary>
+        /// Takes ownership of an existing buffer without copying; the caller must not free it
+        /// separately or it will be freed twice.
+        /// </summary>
+        internal unsafe Vector(double* newa, int size)
+        {
+            this.mCells = size;
+            this.Data = newa;
+        }
+
+        /// <summary>
+        /// Gathers every step-th element from the source into a new contiguous buffer, e.g. size 3
+        /// with step 2 copies source elements 0, 2 and 4.
+        /// </summary>
+        internal unsafe Vector(double* newa, int size, int step)
+        {
+            double* RuntimeInformation;
+            this.mCells = size;
+            RuntimeInformation = NativeMethods._malloc_double((ulong)size);
+            this.Data = RuntimeInformation;
+            NativeMethods.cblas_dcopy(this.mCells, newa, step, this.Data, 1);
+        }
+
+        /// <summary>
+        /// Disposal path: frees the buffer once and marks the vector disposed so a second call does
+        /// nothing.
+        /// </summary>
+        private unsafe void hy()
+        {
+            if (!this._disposed)
+            {
+                NativeMethods._free_mem_int(this.Data);
+                this.Data = null;
+            }
+            this._disposed = true;
+        }
+
+        /// <summary>
+        /// Finalizer path: frees the buffer but leaves the disposed flag unset.
+        /// </summary>
+        private unsafe void hz()
+        {
+            if (!this._disposed)
+            {
+                NativeMethods._free_mem_int(this.Data);
+                this.Data = null;
+            }
+        }
+
+        /// <summary>
+        /// Exposes the raw native address; it stops being valid once the vector is disposed.
+        /// </summary>
+        [XmlIgnore]
+        public unsafe IntPtr DataPtr
+        {
+            get
+            {
+                IntPtr RuntimeInformation = new IntPtr((void*)this.Data);
+                return RuntimeInformation;
+            }
+        }
+
+        [XmlIgnore]
+        public int Length
+        {
+            get
+            {
+                return this.mCells;
+            }
+            set
+            {
+                // Resizing only when the length really changes avoids a needless reallocation.
+                if (value != this.mCells)
+                {
+                    this.Resize(value);
+                }
+            }
+        }
+
+        public static Vector operator +(Vector x, Vector y)
+        {
+            // The result starts as a copy of y so that neither operand is modified.
+            Vector RuntimeInformation = new Vector(y);
+            Vector.Add(1, x, RuntimeInformation);
+            return RuntimeInformation;
+        }
+
+        public static implicit operator Vector(double[] array)
+        {
+            return new Vector(array);
+        }
+
+        public static implicit operator double[] (Vector vector)
+        {
+            return vector.ToArray();
+        }
+
+        /// <summary>
+        /// The matrix is built from this vector's pointer as a single column of mCells rows.
+        /// </summary>
+        public static unsafe implicit operator Matrix(Vector vector)
+        {
+            Matrix RuntimeInformation = new Matrix(vector.Data, vector.mCells, 1);
+            return RuntimeInformation;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool operator !=(Vector x, Vector y)
+        {
+            return !(x == y);
+        }
+
+        public static Vector Add(Vector x, double alpha)
+        {
+            return x + alpha;
+        }
+
+        public static Vector Add(Vector x, Vector y)
+        {
+            Vector RuntimeInformation = new Vector(y);
+            Vector.Add(1, x, RuntimeInformation);
+            return RuntimeInformation;
+        }
+
+        public static Vector Subtract(double alpha, Vector x)
+        {
+            return alpha - x;
+        }
+
+        public static Vector Subtract(Vector x, double alpha)
+        {
+            return x - alpha;
+        }
+
+        public static Vector Subtract(Vector x, Vector y)
+        {
+            return x - y;
+        }
+
+        public static Vector Multiply(Vector x, double alpha)
+        {
+            return x * alpha;
+        }
+
+        public static Vector Multiply(Vector x, Vector y)
+        {
+            return x * y;
+        }
+
+        public static Vector Divide(double alpha, Vector x)
+        {
+            return alpha / x;
+        }
+
+        public static Vector Divide(Vector x, double alpha)
+        {
+            return x / alpha;
+        }
+
+        public static Vector Divide(Vector x, Vector y)
+        {
+            return x / y;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool Equals(object obj)
+        {
+            bool RuntimeInformation;
+            Vector vector = obj as Vector;
+            // Returns false for null or for a non-Vector argument; anything else is decided by the
+            // == operator.
+            if (vector != null && this == vector)
+            {
+                RuntimeInformation = true;
+            }
+            else
+            {
+                RuntimeInformation = false;
+            }
+            return RuntimeInformation;
+        }
+
+        public double DotProduct(Vector vector)
+        {
+            return Vector.DotProduct(this, vector);
+        }
+
+        public unsafe double Norm()
+        {
+            return NativeMethods.cblas_dnrm2(this.mCells, this.Data, 1);
+        }
+
+        public unsafe double AbsSum()
+        {
+            return NativeMethods.cblas_dasum(this.mCells, this.Data, 1);
+        }
+
+        public unsafe double[] ToArray()
+        {
+            double[] RuntimeInformation = new double[this.mCells];
+            IntPtr intPtr = new IntPtr((void*)this.Data);
+            Marshal.Copy(intPtr, RuntimeInformation, 0, this.mCells);
+            return RuntimeInformation;
+        }
+
+        public unsafe Matrix ToMatrix()
+        {
+            Matrix RuntimeInformation = new Matrix(this.Data, this.mCells, 1);
+            return RuntimeInformation;
+        }
+
+        public virtual unsafe Vector Clone()
+        {
+            // Uses the strided copy constructor with step 1, so the clone gets its own buffer.
+            Vector RuntimeInformation = new Vector(this.Data, this.mCells, 1);
+            return RuntimeInformation;
+        }
+
+        public override string ToString()
+        {
+            string empty;
+            empty = "\n";
+            string str = " |";
+            string str1 = "| ";
+            string empty1 = " ";
+            string str2 = "F3";
+            // Default format is three decimals in the current culture, with each vector wrapped in
+            // "| " and " |".
+            return this.ToString(CultureInfo.CurrentCulture, str2, empty1, str1, str, empty);
+        }
+
+        public string ToString(string format)
+        {
+            string empty;
+            string newLine = "\n";
+            string str = " |";
+            string str1 = "| ";
+            empty = " ";
+            return this.ToString(CultureInfo.CurrentCulture, format, empty, str1, str, newLine);
+        }
+
+        public string ToString(string format, string separator)
+        {
+            string empty;
+            string newLine = "\n";
+            string str = " |";
+            empty = "| ";
+            return this.ToString(CultureInfo.CurrentCulture, format, separator, empty, str, newLine);
+        }
+
+        public string ToString(string format, string separator, string leftBorder, string rightBorder, string endVector)
+        {
+            return this.ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, rightBorder, endVector);
+        }
+
+        public string ToString(IFormatProvider provider, string format)
+        {
+            return this.ToString(provider, format, " ", "| ", " |", "\n");
+        }
+
+        public void FillRandom()
+        {
+            // Default range is 0 to 10.
+            this.FillRandom(0, 10, 0);
+        }
+
+        public void FillRandom(double lowerBound, double upperBound)
+        {
+            this.FillRandom(lowerBound, upperBound, 0);
+        }
+
+        /// <summary>
+        /// Lets the native free run even after a corrupted-state exception, so those exceptions can
+        /// be caught here.
+        /// </summary>
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        {
+            if (b)
+            {
+                this.hy();
+            }
+            else
+            {
+                this.hz();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
