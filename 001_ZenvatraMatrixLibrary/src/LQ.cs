@@ -36,9 +36,9 @@ namespace Zenvatra.MatrixLibrary
 			// they are released.
 			if (!this._disposed)
 			{
-				NativeMethods._free_mem_int(this.a);
+				Module1._free_mem_int(this.a);
 				this.a = null;
-				NativeMethods._free_mem_int(this.tau);
+				Module1._free_mem_int(this.tau);
 				this.tau = null;
 			}
 		}

@@ -35,11 +35,11 @@ namespace Zenvatra.MatrixLibrary
 			// sets.
 			if (!this._disposed)
 			{
-				NativeMethods._free_mem_int(this.a);
+				Module1._free_mem_int(this.a);
 				this.a = null;
-				NativeMethods._free_mem_int(this.tau);
+				Module1._free_mem_int(this.tau);
 				this.tau = null;
-				NativeMethods._free_mem_int(this.jpvt);
+				Module1._free_mem_int(this.jpvt);
 				this.jpvt = null;
 			}
 		}

@@ -49,7 +49,7 @@ namespace Zenvatra.MatrixLibrary
             {
                 throw new InvalidSizeException();
             }
-            RuntimeInformation = NativeMethods._malloc_double((ulong)num);
+            RuntimeInformation = Module1._malloc_double((ulong)num);
             this.Data = RuntimeInformation;
             IntPtr intPtr = new IntPtr((void*)this.Data);
             Marshal.Copy(array, 0, intPtr, this.mCells);
@@ -73,9 +73,9 @@ namespace Zenvatra.MatrixLibrary
         {
             double* RuntimeInformation;
             this.mCells = size;
-            RuntimeInformation = NativeMethods._malloc_double((ulong)size);
+            RuntimeInformation = Module1._malloc_double((ulong)size);
             this.Data = RuntimeInformation;
-            NativeMethods.cblas_dcopy(this.mCells, newa, step, this.Data, 1);
+            Module1.cblas_dcopy(this.mCells, newa, step, this.Data, 1);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Zenvatra.MatrixLibrary
         {
             if (!this._disposed)
             {
-                NativeMethods._free_mem_int(this.Data);
+                Module1._free_mem_int(this.Data);
                 this.Data = null;
             }
             this._disposed = true;
@@ -99,7 +99,7 @@ namespace Zenvatra.MatrixLibrary
         {
             if (!this._disposed)
             {
-                NativeMethods._free_mem_int(this.Data);
+                Module1._free_mem_int(this.Data);
                 this.Data = null;
             }
         }
@@ -244,12 +244,12 @@ namespace Zenvatra.MatrixLibrary
 
         public unsafe double Norm()
         {
-            return NativeMethods.cblas_dnrm2(this.mCells, this.Data, 1);
+            return Module1.cblas_dnrm2(this.mCells, this.Data, 1);
         }
 
         public unsafe double AbsSum()
         {
-            return NativeMethods.cblas_dasum(this.mCells, this.Data, 1);
+            return Module1.cblas_dasum(this.mCells, this.Data, 1);
         }
 
         public unsafe double[] ToArray()

@@ -26,8 +26,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
     ~NMLicense()
     {
       // Finalizers run on the finalizer thread and in no fixed order, so licenseData may already
-      // be finalized when this runs.
-      licenseData.Dispose();
+      // be finalized when this runs. It is null when the provider refused the licence.
+      licenseData?.Dispose();
     }
 
     public string Location

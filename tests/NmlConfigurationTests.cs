@@ -1,0 +1,33 @@
+using System;
+using Xunit;
+using Zenvatra.MatrixLibrary.Licensing;
+
+namespace Zenvatra.MatrixLibrary.Tests
+{
+    public class NmlConfigurationTests
+    {
+        [Fact]
+        public void TheLicensingFrameworkRefusesAndNamesTheFolders()
+        {
+            var refusal = Assert.Throws<LicenseException>(() => new NMLicense());
+            Assert.Contains(@"\Zenvatra Software\Licenses", refusal.Message);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
+        [Fact]
+        public void ThreadSettingsRoundTrip()
+        {
+            int threads = NmlConfiguration.GetMaxThreads();
+            NmlConfiguration.SetNumThreads(1);
+            Assert.Equal(1, NmlConfiguration.GetMaxThreads());
+            NmlConfiguration.SetNumThreads(threads);
+            Assert.Equal(threads, NmlConfiguration.GetMaxThreads());
+            NmlConfiguration.DynamicThreads = false;
+            Assert.False(NmlConfiguration.DynamicThreads);
+            NmlConfiguration.DynamicThreads = true;
+            Assert.True(NmlConfiguration.DynamicThreads);
+            NmlConfiguration.FreeBuffers();
+        }
+    }
+}
