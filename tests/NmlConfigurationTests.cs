@@ -16,6 +16,25 @@ namespace Zenvatra.MatrixLibrary.Tests
         }
 
         [Fact]
+        public void EveryAllocationMeetsTheRefusalWithoutAnInstance()
+        {
+            object instance = Licensed.Instance.GetValue(null);
+            Licensed.Instance.SetValue(null, null);
+            try
+            {
+                Assert.Throws<LicenseException>(() => new Vector(new double[] { 1 }));
+                Assert.Throws<LicenseException>(() => new Vector(3));
+                Assert.Throws<LicenseException>(() => new Matrix(2, 2));
+            }
+            finally
+            {
+                Licensed.Instance.SetValue(null, instance);
+            }
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
+        [Fact]
         public void ThreadSettingsRoundTrip()
         {
             int threads = NmlConfiguration.GetMaxThreads();

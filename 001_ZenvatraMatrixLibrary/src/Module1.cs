@@ -68,6 +68,8 @@ namespace Zenvatra.MatrixLibrary
 
         [DllImport(Blas)] internal static extern void cblas_dcopy(int n, double* x, int incx, double* y, int incy);
         [DllImport(Blas)] internal static extern void cblas_zcopy(int n, _NML_Complex* x, int incx, _NML_Complex* y, int incy);
+        [DllImport(Blas)] internal static extern void cblas_daxpy(int n, double alpha, double* x, int incx, double* y, int incy);
+        [DllImport(Blas)] internal static extern double cblas_ddot(int n, double* x, int incx, double* y, int incy);
         [DllImport(Blas)] internal static extern double cblas_dnrm2(int n, double* x, int incx);
         [DllImport(Blas)] internal static extern double cblas_dasum(int n, double* x, int incx);
         [DllImport(Blas)] internal static extern double cblas_dznrm2(int n, _NML_Complex* x, int incx);

@@ -30,6 +30,14 @@ namespace Zenvatra.MatrixLibrary
             return mRandom;
         }
 
+        /// <summary>
+        /// The shared generator for seed 0, otherwise a new generator started from the seed.
+        /// </summary>
+        internal static Random GetRandom(int seed)
+        {
+            return (seed == 0) ? GetRandom() : new Random(seed);
+        }
+
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool a)
         {
         }

@@ -327,6 +327,209 @@ namespace Zenvatra.MatrixLibrary
         }
 
         /// <summary>
+        /// Allocates a vector of the given length with every element zero.
+        /// </summary>
+        public unsafe Vector(int length)
+        {
+            if (length > NmlConfiguration.MaxSize)
+            {
+                throw new InvalidSizeException();
+            }
+            this.mCells = length;
+            this.Data = Module1._malloc_double((ulong)length);
+        }
+
+        /// <summary>
+        /// Copies the vector into a buffer of its own.
+        /// </summary>
+        public unsafe Vector(Vector vector) : this(vector.mCells)
+        {
+            Module1.cblas_dcopy(this.mCells, vector.Data, 1, this.Data, 1);
+        }
+
+        /// <summary>
+        /// Deserializes through the array constructor, so the size check applies here as well.
+        /// </summary>
+        protected Vector(SerializationInfo info, StreamingContext context)
+            : this((double[])info.GetValue("data", typeof(double[])))
+        {
+        }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("data", this.ToArray());
+        }
+
+        /// <summary>
+        /// Moves the vector into a new buffer of the given length; the leading values are kept and
+        /// new elements are zero.
+        /// </summary>
+        private unsafe void Resize(int length)
+        {
+            if (length > NmlConfiguration.MaxSize)
+            {
+                throw new InvalidSizeException();
+            }
+            double* data = Module1._malloc_double((ulong)length);
+            Module1.cblas_dcopy(Math.Min(length, this.mCells), this.Data, 1, data, 1);
+            Module1._free_mem_int(this.Data);
+            this.Data = data;
+            this.mCells = length;
+        }
+
+        /// <summary>
+        /// y = alpha * x + y.
+        /// </summary>
+        public static unsafe void Add(double alpha, Vector x, Vector y)
+        {
+            CheckSizes(x, y);
+            Module1.cblas_daxpy(x.mCells, alpha, x.Data, 1, y.Data, 1);
+        }
+
+        private static void CheckSizes(Vector x, Vector y)
+        {
+            if (x.mCells != y.mCells)
+            {
+                throw new SizeMismatchException("Vectors are not the same dimension.");
+            }
+        }
+
+        private static unsafe Vector Map(Vector x, DoubleFunction1Dbl function)
+        {
+            Vector result = new Vector(x.mCells);
+            for (int i = 0; i < x.mCells; i++)
+            {
+                result.Data[i] = function(x.Data[i]);
+            }
+            return result;
+        }
+
+        private static unsafe Vector Map(Vector x, Vector y, DoubleFunction2Dbl function)
+        {
+            CheckSizes(x, y);
+            Vector result = new Vector(x.mCells);
+            for (int i = 0; i < x.mCells; i++)
+            {
+                result.Data[i] = function(x.Data[i], y.Data[i]);
+            }
+            return result;
+        }
+
+        public static Vector operator +(Vector x, double alpha)
+        {
+            return Map(x, value => value + alpha);
+        }
+
+        public static Vector operator -(double alpha, Vector x)
+        {
+            return Map(x, value => alpha - value);
+        }
+
+        public static Vector operator -(Vector x, double alpha)
+        {
+            return Map(x, value => value - alpha);
+        }
+
+        public static Vector operator -(Vector x, Vector y)
+        {
+            return Map(x, y, (a, b) => a - b);
+        }
+
+        public static Vector operator *(Vector x, double alpha)
+        {
+            return Map(x, value => value * alpha);
+        }
+
+        public static Vector operator *(Vector x, Vector y)
+        {
+            return Map(x, y, (a, b) => a * b);
+        }
+
+        public static Vector operator /(double alpha, Vector x)
+        {
+            return Map(x, value => alpha / value);
+        }
+
+        public static Vector operator /(Vector x, double alpha)
+        {
+            return Map(x, value => value / alpha);
+        }
+
+        public static Vector operator /(Vector x, Vector y)
+        {
+            return Map(x, y, (a, b) => a / b);
+        }
+
+        /// <summary>
+        /// Equal when both are null, or both have the same length and the same values.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static unsafe bool operator ==(Vector x, Vector y)
+        {
+            if (ReferenceEquals(x, y))
+            {
+                return true;
+            }
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null) || x.mCells != y.mCells)
+            {
+                return false;
+            }
+            for (int i = 0; i < x.mCells; i++)
+            {
+                if (x.Data[i] != y.Data[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.mCells;
+        }
+
+        public static unsafe double DotProduct(Vector x, Vector y)
+        {
+            CheckSizes(x, y);
+            return Module1.cblas_ddot(x.mCells, x.Data, 1, y.Data, 1);
+        }
+
+        /// <summary>
+        /// Writes the vector on one line: every element in the given format, padded to the width of
+        /// the widest.
+        /// </summary>
+        public unsafe string ToString(IFormatProvider provider, string format, string separator, string leftBorder, string rightBorder, string endVector)
+        {
+            string[] cells = new string[this.mCells];
+            int width = 0;
+            for (int i = 0; i < this.mCells; i++)
+            {
+                cells[i] = this.Data[i].ToString(format, provider);
+                width = Math.Max(width, cells[i].Length);
+            }
+            for (int i = 0; i < cells.Length; i++)
+            {
+                cells[i] = cells[i].PadLeft(width);
+            }
+            return leftBorder + string.Join(separator, cells) + rightBorder + endVector;
+        }
+
+        /// <summary>
+        /// Fills the vector with uniform random numbers from lowerBound up to upperBound. A seed of
+        /// 0 draws from the library's shared generator; any other seed starts a generator of its
+        /// own.
+        /// </summary>
+        public unsafe void FillRandom(double lowerBound, double upperBound, int seed)
+        {
+            Random random = RandomServer.GetRandom(seed);
+            for (int i = 0; i < this.mCells; i++)
+            {
+                this.Data[i] = lowerBound + (upperBound - lowerBound) * random.NextDouble();
+            }
+        }
+
+        /// <summary>
         /// Lets the native free run even after a corrupted-state exception, so those exceptions can
         /// be caught here.
         /// </summary>
