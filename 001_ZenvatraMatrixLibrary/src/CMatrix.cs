@@ -1106,6 +1106,331 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
     #endregion
     #endregion
 
+    #region Storage and Arithmetic
+
+    /// <summary>
+    /// Allocates a rows-by-cols matrix with every element zero.
+    /// </summary>
+    public unsafe CMatrix(int rows, int cols)
+    {
+        if ((long)rows * cols > NmlConfiguration.MaxSize)
+            throw new InvalidSizeException();
+        mRows = rows;
+        mCols = cols;
+        mCells = rows * cols;
+        nativeData = Module1._malloc_Complex((ulong)mCells);
+    }
+
+    /// <summary>
+    /// Copies a two dimensional array; an empty array is rejected.
+    /// </summary>
+    public unsafe CMatrix(Complex[,] array) : this(array.GetLength(0), array.GetLength(1))
+    {
+        if (mCells == 0)
+            throw new InvalidSizeException();
+        for (int j = 0; j < mCols; j++)
+            for (int i = 0; i < mRows; i++)
+                nativeData[i + j * mRows] = array[i, j];
+    }
+
+    /// <summary>
+    /// Copies the matrix into storage of its own.
+    /// </summary>
+    public unsafe CMatrix(CMatrix A) : this(A.mRows, A.mCols)
+    {
+        Module1.cblas_zcopy(mCells, A.nativeData, 1, nativeData, 1);
+    }
+
+    /// <summary>
+    /// Copies rows·cols elements from data; the caller keeps and frees its buffer.
+    /// </summary>
+    internal unsafe CMatrix(_NML_Complex* data, int rows, int cols)
+    {
+        mRows = rows;
+        mCols = cols;
+        mCells = rows * cols;
+        nativeData = Module1._malloc_Complex((ulong)mCells);
+        Module1.cblas_zcopy(mCells, data, 1, nativeData, 1);
+    }
+
+    /// <summary>
+    /// Deserializes through the size-checked constructor.
+    /// </summary>
+    protected unsafe CMatrix(SerializationInfo info, StreamingContext context)
+        : this(info.GetInt32("rows"), info.GetInt32("cols"))
+    {
+        double[] data = (double[])info.GetValue("data", typeof(double[]));
+        System.Runtime.InteropServices.Marshal.Copy(data, 0, new IntPtr(nativeData), 2 * mCells);
+    }
+
+    public unsafe void GetObjectData(SerializationInfo info, StreamingContext context)
+    {
+        double[] data = new double[2 * mCells];
+        System.Runtime.InteropServices.Marshal.Copy(new IntPtr(nativeData), data, 0, 2 * mCells);
+        info.AddValue("rows", mRows);
+        info.AddValue("cols", mCols);
+        info.AddValue("data", data);
+    }
+
+    private static unsafe CMatrix Map(CMatrix A, ComplexFunction1Cmp function)
+    {
+        CMatrix z = new CMatrix(A.mRows, A.mCols);
+        for (int i = 0; i < A.mCells; i++)
+            z.nativeData[i] = function(A.nativeData[i]);
+        return z;
+    }
+
+    private static unsafe CMatrix Map(CMatrix A, CMatrix B, ComplexFunction2Cmp function)
+    {
+        if (A.mRows != B.mRows || A.mCols != B.mCols)
+            throw new SizeMismatchException();
+        CMatrix z = new CMatrix(A.mRows, A.mCols);
+        for (int i = 0; i < A.mCells; i++)
+            z.nativeData[i] = function(A.nativeData[i], B.nativeData[i]);
+        return z;
+    }
+
+    public static CMatrix operator +(CMatrix A, CMatrix B)
+    {
+        return Map(A, B, (a, b) => a + b);
+    }
+
+    public static CMatrix operator -(CMatrix A)
+    {
+        return Map(A, a => -a);
+    }
+
+    public static CMatrix operator -(CMatrix A, CMatrix B)
+    {
+        return Map(A, B, (a, b) => a - b);
+    }
+
+    public static CMatrix operator /(Complex alpha, CMatrix A)
+    {
+        return Map(A, a => alpha / a);
+    }
+
+    public static CMatrix operator /(CMatrix A, Complex alpha)
+    {
+        return Map(A, a => a / alpha);
+    }
+
+    /// <summary>
+    /// Equal when both are null, or when they have the same shape and agree to 1e-9.
+    /// </summary>
+    public static bool operator ==(CMatrix A, CMatrix B)
+    {
+        if (ReferenceEquals(A, B))
+            return true;
+        if (ReferenceEquals(A, null) || ReferenceEquals(B, null))
+            return false;
+        return A.IsEqual(B, 1e-09);
+    }
+
+    public override int GetHashCode()
+    {
+        return mRows ^ (mCols << 16);
+    }
+
+    /// <summary>
+    /// True when the matrices have the same shape and every pair of elements differs by at most
+    /// tolerance.
+    /// </summary>
+    public unsafe bool IsEqual(CMatrix A, double tolerance)
+    {
+        if (mRows != A.mRows || mCols != A.mCols)
+            return false;
+        for (int i = 0; i < mCells; i++)
+            if (Complex.Abs((Complex)nativeData[i] - A.nativeData[i]) > tolerance)
+                return false;
+        return true;
+    }
+
+    private unsafe bool IsMirrored(double tolerance, bool conjugate)
+    {
+        if (!IsSquare)
+            return false;
+        for (int j = 0; j < mCols; j++)
+            for (int i = 0; i <= j; i++)
+            {
+                Complex mirror = nativeData[j + i * mRows];
+                if (Complex.Abs((Complex)nativeData[i + j * mRows] - (conjugate ? Complex.Conjugate(mirror) : mirror)) > tolerance)
+                    return false;
+            }
+        return true;
+    }
+
+    public bool IsSymmetric(double tolerance)
+    {
+        return IsMirrored(tolerance, false);
+    }
+
+    public bool IsHermitian(double tolerance)
+    {
+        return IsMirrored(tolerance, true);
+    }
+
+    /// <summary>
+    /// Returns the plain transpose, without conjugation.
+    /// </summary>
+    public unsafe CMatrix Transpose()
+    {
+        CMatrix z = new CMatrix(mCols, mRows);
+        for (int j = 0; j < mCols; j++)
+            Module1.cblas_zcopy(mRows, nativeData + j * mRows, 1, z.nativeData + j, mCols);
+        return z;
+    }
+
+    /// <summary>
+    /// Moves the matrix into new storage of the given shape; the overlapping block is kept and
+    /// new elements are zero.
+    /// </summary>
+    public unsafe void Resize(int rows, int cols)
+    {
+        if ((long)rows * cols > NmlConfiguration.MaxSize)
+            throw new InvalidSizeException();
+        _NML_Complex* data = Module1._malloc_Complex((ulong)((long)rows * cols));
+        for (int j = 0; j < Math.Min(cols, mCols); j++)
+            Module1.cblas_zcopy(Math.Min(rows, mRows), nativeData + j * mRows, 1, data + j * rows, 1);
+        Module1._free_mem_int(nativeData);
+        nativeData = data;
+        mRows = rows;
+        mCols = cols;
+        mCells = rows * cols;
+    }
+
+    public unsafe Complex[,] ToArray()
+    {
+        Complex[,] array = new Complex[mRows, mCols];
+        for (int j = 0; j < mCols; j++)
+            for (int i = 0; i < mRows; i++)
+                array[i, j] = nativeData[i + j * mRows];
+        return array;
+    }
+
+    /// <summary>
+    /// Places B right of A (same number of rows) or below A (same number of columns).
+    /// </summary>
+    public static unsafe CMatrix Concatenate(CMatrix A, CMatrix B, ConcatenateMode mode)
+    {
+        CMatrix z;
+        if (mode == ConcatenateMode.Horizontally)
+        {
+            if (A.mRows != B.mRows)
+                throw new SizeMismatchException("Matrices do not have the same number of rows.");
+            z = new CMatrix(A.mRows, A.mCols + B.mCols);
+            Module1.cblas_zcopy(A.mCells, A.nativeData, 1, z.nativeData, 1);
+            Module1.cblas_zcopy(B.mCells, B.nativeData, 1, z.nativeData + A.mCells, 1);
+        }
+        else
+        {
+            if (A.mCols != B.mCols)
+                throw new SizeMismatchException("Matrices do not have the same number of columns.");
+            z = new CMatrix(A.mRows + B.mRows, A.mCols);
+            for (int j = 0; j < A.mCols; j++)
+            {
+                Module1.cblas_zcopy(A.mRows, A.nativeData + j * A.mRows, 1, z.nativeData + j * z.mRows, 1);
+                Module1.cblas_zcopy(B.mRows, B.nativeData + j * B.mRows, 1, z.nativeData + j * z.mRows + A.mRows, 1);
+            }
+        }
+        return z;
+    }
+
+    private static int OpRows(TransposeMode mode, CMatrix A)
+    {
+        return (mode == TransposeMode.NotTransposed) ? A.mRows : A.mCols;
+    }
+
+    private static int OpCols(TransposeMode mode, CMatrix A)
+    {
+        return (mode == TransposeMode.NotTransposed) ? A.mCols : A.mRows;
+    }
+
+    /// <summary>
+    /// C = alpha·op(A)·op(B) + beta·C.
+    /// </summary>
+    public static unsafe void Multiply(Complex alpha, TransposeMode transA, CMatrix A,
+                                       TransposeMode transB, CMatrix B, Complex beta, CMatrix C)
+    {
+        int m = OpRows(transA, A), k = OpCols(transA, A), n = OpCols(transB, B);
+        if (OpRows(transB, B) != k || C.mRows != m || C.mCols != n)
+            throw new SizeMismatchException();
+        _NML_Complex a = alpha, b = beta;
+        Module1.cblas_zgemm(Module1.ColMajor, Module1.NoTrans + (int)transA, Module1.NoTrans + (int)transB,
+            m, n, k, &a, A.nativeData, Math.Max(1, A.mRows), B.nativeData, Math.Max(1, B.mRows),
+            &b, C.nativeData, Math.Max(1, C.mRows));
+    }
+
+    /// <summary>
+    /// y = alpha·op(A)·x + beta·y.
+    /// </summary>
+    public static unsafe void Multiply(Complex alpha, TransposeMode transA, CMatrix A,
+                                       CVector x, Complex beta, CVector y)
+    {
+        if (OpCols(transA, A) != x.Length || OpRows(transA, A) != y.Length)
+            throw new SizeMismatchException();
+        _NML_Complex a = alpha, b = beta;
+        Module1.cblas_zgemv(Module1.ColMajor, Module1.NoTrans + (int)transA, A.mRows, A.mCols,
+            &a, A.nativeData, Math.Max(1, A.mRows), x.nativeData, 1, &b, y.nativeData, 1);
+    }
+
+    public unsafe string ToString(IFormatProvider provider, string format, string separator,
+                                  string leftBorder, string rightBorder, string endMatrix)
+    {
+        return Format(nativeData, mRows, mCols, provider, format, separator, leftBorder, rightBorder, endMatrix);
+    }
+
+    /// <summary>
+    /// Writes column-major complex data as CSparseMatrix.ToString writes its cells: "(re,imi)",
+    /// each part padded to the widest part of any cell, the rightBorder between rows and
+    /// endMatrix after the last.
+    /// </summary>
+    internal static unsafe string Format(_NML_Complex* data, int rows, int cols, IFormatProvider provider,
+        string format, string separator, string leftBorder, string rightBorder, string endMatrix)
+    {
+        int width = 0;
+        for (int i = 0; i < rows * cols; i++)
+            width = Math.Max(width, Math.Max(data[i].re.ToString(format, provider).Length,
+                                             data[i].im.ToString(format, provider).Length));
+        System.Text.StringBuilder output = new System.Text.StringBuilder();
+        for (int i = 0; i < rows; i++)
+        {
+            output.Append(leftBorder);
+            for (int j = 0; j < cols; j++)
+            {
+                _NML_Complex cell = data[i + j * rows];
+                output.Append("(").Append(cell.re.ToString(format, provider).PadLeft(width)).Append(",")
+                      .Append(cell.im.ToString(format, provider).PadLeft(width)).Append("i)");
+                if (j < cols - 1)
+                    output.Append(separator);
+            }
+            if (i < rows - 1)
+                output.Append(rightBorder);
+        }
+        return output.Append(endMatrix).ToString();
+    }
+
+    /// <summary>
+    /// Fills real and imaginary parts with uniform random numbers from lowerBound up to
+    /// upperBound. A seed of 0 draws from the library's shared generator.
+    /// </summary>
+    public unsafe void FillRandom(double lowerBound, double upperBound, int seed)
+    {
+        Fill(nativeData, mCells, lowerBound, upperBound, seed);
+    }
+
+    internal static unsafe void Fill(_NML_Complex* data, int count, double lowerBound, double upperBound, int seed)
+    {
+        Random random = RandomServer.GetRandom(seed);
+        for (int i = 0; i < count; i++)
+        {
+            data[i].re = lowerBound + (upperBound - lowerBound) * random.NextDouble();
+            data[i].im = lowerBound + (upperBound - lowerBound) * random.NextDouble();
+        }
+    }
+
+    #endregion
+
     #region IDisposable Implementation
     /// <summary>
     /// Releases all resources used by this <see cref="CMatrix"/>.
@@ -1673,6 +1998,192 @@ public unsafe CMatrix ToCMatrix()
      #endregion
 
     #endregion
+    #region Storage and Arithmetic
+
+    /// <summary>
+    /// Allocates a vector of the given length with every element zero.
+    /// </summary>
+    public unsafe CVector(int length)
+    {
+        if (length > NmlConfiguration.MaxSize)
+            throw new InvalidSizeException();
+        mCells = length;
+        nativeData = Module1._malloc_Complex((ulong)length);
+    }
+
+    /// <summary>
+    /// Copies a complex array; an empty array is rejected.
+    /// </summary>
+    public unsafe CVector(Complex[] array) : this(array.Length)
+    {
+        if (mCells == 0)
+            throw new InvalidSizeException();
+        for (int i = 0; i < mCells; i++)
+            nativeData[i] = array[i];
+    }
+
+    /// <summary>
+    /// Deserializes through the size-checked constructor.
+    /// </summary>
+    protected unsafe CVector(SerializationInfo info, StreamingContext context)
+        : this(((double[])info.GetValue("data", typeof(double[]))).Length / 2)
+    {
+        double[] data = (double[])info.GetValue("data", typeof(double[]));
+        System.Runtime.InteropServices.Marshal.Copy(data, 0, new IntPtr(nativeData), 2 * mCells);
+    }
+
+    public unsafe void GetObjectData(SerializationInfo info, StreamingContext context)
+    {
+        double[] data = new double[2 * mCells];
+        System.Runtime.InteropServices.Marshal.Copy(new IntPtr(nativeData), data, 0, 2 * mCells);
+        info.AddValue("data", data);
+    }
+
+    /// <summary>
+    /// Moves the vector into a new block of the given length; the leading values are kept and new
+    /// elements are zero.
+    /// </summary>
+    private unsafe void Resize(int length)
+    {
+        if (length > NmlConfiguration.MaxSize)
+            throw new InvalidSizeException();
+        _NML_Complex* data = Module1._malloc_Complex((ulong)length);
+        Module1.cblas_zcopy(Math.Min(length, mCells), nativeData, 1, data, 1);
+        Module1._free_mem_int(nativeData);
+        nativeData = data;
+        mCells = length;
+    }
+
+    public unsafe Complex[] ToArray()
+    {
+        Complex[] array = new Complex[mCells];
+        for (int i = 0; i < mCells; i++)
+            array[i] = nativeData[i];
+        return array;
+    }
+
+    private static unsafe CVector Map(CVector x, ComplexFunction1Cmp function)
+    {
+        CVector z = new CVector(x.mCells);
+        for (int i = 0; i < x.mCells; i++)
+            z.nativeData[i] = function(x.nativeData[i]);
+        return z;
+    }
+
+    private static unsafe CVector Map(CVector x, CVector y, ComplexFunction2Cmp function)
+    {
+        if (x.mCells != y.mCells)
+            throw new SizeMismatchException("Vectors are not the same dimension.");
+        CVector z = new CVector(x.mCells);
+        for (int i = 0; i < x.mCells; i++)
+            z.nativeData[i] = function(x.nativeData[i], y.nativeData[i]);
+        return z;
+    }
+
+    public static CVector operator +(CVector x, Complex alpha)
+    {
+        return Map(x, a => a + alpha);
+    }
+
+    public static CVector operator +(CVector x, CVector y)
+    {
+        return Map(x, y, (a, b) => a + b);
+    }
+
+    public static CVector operator -(Complex alpha, CVector x)
+    {
+        return Map(x, a => alpha - a);
+    }
+
+    public static CVector operator -(CVector x, Complex alpha)
+    {
+        return Map(x, a => a - alpha);
+    }
+
+    public static CVector operator -(CVector x, CVector y)
+    {
+        return Map(x, y, (a, b) => a - b);
+    }
+
+    public static CVector operator *(CVector x, Complex alpha)
+    {
+        return Map(x, a => a * alpha);
+    }
+
+    public static CVector operator *(CVector x, CVector y)
+    {
+        return Map(x, y, (a, b) => a * b);
+    }
+
+    public static CVector operator /(Complex alpha, CVector x)
+    {
+        return Map(x, a => alpha / a);
+    }
+
+    public static CVector operator /(CVector x, Complex alpha)
+    {
+        return Map(x, a => a / alpha);
+    }
+
+    public static CVector operator /(CVector x, CVector y)
+    {
+        return Map(x, y, (a, b) => a / b);
+    }
+
+    /// <summary>
+    /// Equal when both are null, or both have the same length and the same values.
+    /// </summary>
+    public static unsafe bool operator ==(CVector x, CVector y)
+    {
+        if (ReferenceEquals(x, y))
+            return true;
+        if (ReferenceEquals(x, null) || ReferenceEquals(y, null) || x.mCells != y.mCells)
+            return false;
+        for (int i = 0; i < x.mCells; i++)
+            if (x.nativeData[i].re != y.nativeData[i].re || x.nativeData[i].im != y.nativeData[i].im)
+                return false;
+        return true;
+    }
+
+    public override int GetHashCode()
+    {
+        return mCells;
+    }
+
+    /// <summary>
+    /// The sum of the element products, without conjugation.
+    /// </summary>
+    public static unsafe Complex DotProduct(CVector x, CVector y)
+    {
+        if (x.mCells != y.mCells)
+            throw new SizeMismatchException("Vectors are not the same dimension.");
+        Complex sum = Complex.Zero;
+        for (int i = 0; i < x.mCells; i++)
+            sum += (Complex)x.nativeData[i] * y.nativeData[i];
+        return sum;
+    }
+
+    /// <summary>
+    /// Writes the vector on one line, its cells as CMatrix writes them.
+    /// </summary>
+    public unsafe string ToString(IFormatProvider provider, string format, string separator,
+                                  string leftBorder, string rightBorder, string endVector)
+    {
+        return CMatrix.Format(nativeData, 1, mCells, provider, format, separator, leftBorder, rightBorder,
+                              rightBorder + endVector);
+    }
+
+    /// <summary>
+    /// Fills real and imaginary parts with uniform random numbers from lowerBound up to
+    /// upperBound. A seed of 0 draws from the library's shared generator.
+    /// </summary>
+    public unsafe void FillRandom(double lowerBound, double upperBound, int seed)
+    {
+        CMatrix.Fill(nativeData, mCells, lowerBound, upperBound, seed);
+    }
+
+    #endregion
+
     #region IDisposable Implementation
     /// <summary>
     /// Releases all resources used by this <see cref="CVector"/>.

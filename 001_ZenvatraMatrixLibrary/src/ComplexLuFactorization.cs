@@ -1,6 +1,7 @@
 using System.Runtime.ExceptionServices;
 using System.Security.Permissions;
 using System;
+using System.Numerics;
 
 namespace Zenvatra.MatrixLibrary
 {
@@ -51,6 +52,74 @@ namespace Zenvatra.MatrixLibrary
         public int Rows
         {
             get { return mRows; }
+        }
+
+        /// <summary>
+        /// Factors a copy of A as P·L·U; a zero pivot leaves a positive status, which IsSingular
+        /// reports.
+        /// </summary>
+        public unsafe ComplexLuFactorization(CMatrix A)
+        {
+            mRows = A.mRows;
+            mCols = A.mCols;
+            mCells = A.mCells;
+            np = Math.Min(mRows, mCols);
+            a = Module1._malloc_Complex((ulong)mCells);
+            Module1.cblas_zcopy(mCells, A.nativeData, 1, a, 1);
+            ipiv = Module1._malloc_int((ulong)np);
+            int m = mRows, n = mCols, lda = Math.Max(1, mRows), info;
+            Module1.zgetrf_(&m, &n, a, &lda, ipiv, &info);
+            inf = info;
+        }
+
+        private void CheckSolvable()
+        {
+            if (mRows != mCols)
+                throw new NotSquareMatrixException();
+            if (IsSingular)
+                throw new SingularMatrixException();
+        }
+
+        /// <summary>
+        /// Solves A·X = B for every column of B.
+        /// </summary>
+        public unsafe CMatrix Solve(CMatrix B)
+        {
+            CheckSolvable();
+            if (B.mRows != mRows)
+                throw new SizeMismatchException("Right hand sides matrix not sized correctly.");
+            CMatrix x = new CMatrix(B);
+            byte trans = (byte)'N';
+            int n = mRows, nrhs = B.mCols, lda = Math.Max(1, n), info;
+            Module1.zgetrs_(&trans, &n, &nrhs, a, &lda, ipiv, x.nativeData, &lda, &info, (UIntPtr)1);
+            return x;
+        }
+
+        public unsafe CMatrix Inverse()
+        {
+            CheckSolvable();
+            CMatrix x = new CMatrix(a, mRows, mCols);
+            int n = mRows, lda = Math.Max(1, n), lwork = Math.Max(1, 64 * n), info;
+            fixed (_NML_Complex* work = new _NML_Complex[lwork])
+                Module1.zgetri_(&n, x.nativeData, &lda, ipiv, work, &lwork, &info);
+            return x;
+        }
+
+        /// <summary>
+        /// The product of U's diagonal, negated once for every row interchange; 0 when singular.
+        /// </summary>
+        public unsafe Complex Determinant()
+        {
+            if (mRows != mCols)
+                throw new NotSquareMatrixException();
+            Complex det = Complex.One;
+            for (int i = 0; i < np; i++)
+            {
+                det *= a[i + i * mRows];
+                if (ipiv[i] != i + 1)
+                    det = -det;
+            }
+            return det;
         }
 
         [HandleProcessCorruptedStateExceptions]

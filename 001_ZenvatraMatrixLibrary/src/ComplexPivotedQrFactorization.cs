@@ -44,6 +44,52 @@ namespace Zenvatra.MatrixLibrary
             get { return mCols; }
         }
 
+        /// <summary>
+        /// Factors a copy of A as Q·R·P^T with column pivoting.
+        /// </summary>
+        public unsafe ComplexPivotedQrFactorization(CMatrix A)
+        {
+            mRows = A.mRows;
+            mCols = A.mCols;
+            mCells = A.mCells;
+            a = Module1._malloc_Complex((ulong)mCells);
+            Module1.cblas_zcopy(mCells, A.nativeData, 1, a, 1);
+            tau = Module1._malloc_Complex((ulong)Math.Min(mRows, mCols));
+            jpvt = Module1._malloc_int((ulong)mCols);
+            int m = mRows, n = mCols, lda = Math.Max(1, m), lwork = -1, info;
+            _NML_Complex size;
+            fixed (double* rwork = new double[2 * mCols + 1])
+            {
+                Module1.zgeqp3_(&m, &n, a, &lda, jpvt, tau, &size, &lwork, rwork, &info);
+                lwork = Math.Max(1, (int)size.re);
+                fixed (_NML_Complex* work = new _NML_Complex[lwork])
+                    Module1.zgeqp3_(&m, &n, a, &lda, jpvt, tau, work, &lwork, rwork, &info);
+            }
+        }
+
+        /// <summary>
+        /// The least-squares solution of A·X = B for a system with at least as many rows as
+        /// columns.
+        /// </summary>
+        public unsafe CMatrix Solve(CMatrix B)
+        {
+            if (B.mRows != mRows)
+                throw new SizeMismatchException("Right hand sides matrix not sized correctly.");
+            int nrhs = B.mCols, lda = Math.Max(1, mRows);
+            using (CMatrix c = new CMatrix(B))
+            {
+                Module1.ApplyQ('C', mRows, nrhs, mCols, a, lda, tau, c.nativeData);
+                _NML_Complex one = System.Numerics.Complex.One;
+                Module1.cblas_ztrsm(Module1.ColMajor, Module1.Left, Module1.Upper, Module1.NoTrans, Module1.NonUnit,
+                    mCols, nrhs, &one, a, lda, c.nativeData, lda);
+                CMatrix x = new CMatrix(mCols, nrhs);
+                for (int j = 0; j < nrhs; j++)
+                    for (int i = 0; i < mCols; i++)
+                        x.nativeData[jpvt[i] - 1 + j * mCols] = c.nativeData[i + j * mRows];
+                return x;
+            }
+        }
+
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool b)
         {

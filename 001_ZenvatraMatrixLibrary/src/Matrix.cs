@@ -44,6 +44,16 @@ namespace Zenvatra.MatrixLibrary
             Module1.cblas_dcopy(rows * cols, data, 1, this.a, 1);
         }
 
+        /// <summary>
+        /// Returns a complex copy with the same real parts and zero imaginary parts.
+        /// </summary>
+        public unsafe CMatrix ToCMatrix()
+        {
+            CMatrix z = new CMatrix(this.mRows, this.mCols);
+            Module1.cblas_dcopy(this.mRows * this.mCols, this.a, 1, (double*)z.nativeData, 2);
+            return z;
+        }
+
         protected virtual unsafe void Dispose(bool disposing)
         {
             if (!this._disposed)
