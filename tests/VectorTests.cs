@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Numerics;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
@@ -94,9 +95,12 @@ namespace Zenvatra.MatrixLibrary.Tests
             Vector x = new double[] { 1, 2 };
             Vector copy = x.Clone();
             Matrix column = x.ToMatrix();
+            Matrix converted = x;
             Assert.NotEqual(x.DataPtr, copy.DataPtr);
             x.Dispose();
             Assert.Equal(new double[] { 1, 2 }, copy.ToArray());
+            Assert.True(column.ToCMatrix() == new Complex[,] { { 1 }, { 2 } });
+            Assert.True(converted.ToCMatrix() == new Complex[,] { { 1 }, { 2 } });
         }
 
         [Fact]

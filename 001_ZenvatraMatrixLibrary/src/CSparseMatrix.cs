@@ -4,6 +4,8 @@ using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using System.Globalization;
+using System.Collections.Generic;
+using System.Numerics;
 namespace Zenvatra.MatrixLibrary
 {
 	[Serializable()]
@@ -545,6 +547,388 @@ namespace Zenvatra.MatrixLibrary
 			}
 			output.Append(endMatrix);
 			return output.ToString();
+		}
+
+		/// <summary>
+		/// Allocates compressed-row storage with room for capacity entries. A Hermitian matrix
+		/// stores its upper triangle only; the indexer mirrors the lower one from it.
+		/// </summary>
+		private unsafe void Init(int rows, int cols, int capacity, float growFactor, bool hermitian)
+		{
+			if ((long)rows * cols > NmlConfiguration.MaxSize || capacity > NmlConfiguration.MaxSize)
+			{
+				throw new InvalidSizeException();
+			}
+			mRows = rows;
+			mCols = cols;
+			mCells = Math.Max(1, capacity);
+			GrowFactor = growFactor;
+			_hermitian = hermitian;
+			values = Module1._malloc_Complex((ulong)mCells);
+			columnIndices = Module1._malloc_int((ulong)mCells);
+			rowPointers = Module1._malloc_int((ulong)rows + 1);
+		}
+
+		private unsafe void InitSer(SerializationInfo info)
+		{
+			int[] pointers = (int[])info.GetValue("rowPointers", typeof(int[]));
+			int[] columns = (int[])info.GetValue("columnIndices", typeof(int[]));
+			double[] data = (double[])info.GetValue("values", typeof(double[]));
+			Init(info.GetInt32("rows"), info.GetInt32("cols"), columns.Length, info.GetSingle("growFactor"), info.GetBoolean("hermitian"));
+			Marshal.Copy(pointers, 0, new IntPtr(rowPointers), pointers.Length);
+			Marshal.Copy(columns, 0, new IntPtr(columnIndices), columns.Length);
+			Marshal.Copy(data, 0, new IntPtr(values), data.Length);
+		}
+
+		public unsafe void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			int count = NumElements;
+			int[] pointers = new int[mRows + 1];
+			int[] columns = new int[count];
+			double[] data = new double[2 * count];
+			Marshal.Copy(new IntPtr(rowPointers), pointers, 0, pointers.Length);
+			Marshal.Copy(new IntPtr(columnIndices), columns, 0, count);
+			Marshal.Copy(new IntPtr(values), data, 0, data.Length);
+			info.AddValue("rows", mRows);
+			info.AddValue("cols", mCols);
+			info.AddValue("growFactor", _growFactor);
+			info.AddValue("hermitian", _hermitian);
+			info.AddValue("rowPointers", pointers);
+			info.AddValue("columnIndices", columns);
+			info.AddValue("values", data);
+		}
+
+		/// <summary>
+		/// Copies the matrix, its capacity and its settings into storage of its own.
+		/// </summary>
+		public unsafe CSparseMatrix(CSparseMatrix A)
+		{
+			Init(A.mRows, A.mCols, A.mCells, A._growFactor, A._hermitian);
+			int count = A.NumElements;
+			for (int i = 0; i <= mRows; i++)
+			{
+				rowPointers[i] = A.rowPointers[i];
+			}
+			for (int i = 0; i < count; i++)
+			{
+				columnIndices[i] = A.columnIndices[i];
+				values[i] = A.values[i];
+			}
+		}
+
+		/// <summary>
+		/// The row pointers under the name the enumerator reads the index base from.
+		/// </summary>
+		internal unsafe int* ia
+		{
+			get
+			{
+				return rowPointers;
+			}
+		}
+
+		/// <summary>
+		/// The number of stored entries.
+		/// </summary>
+		internal unsafe int NumElements
+		{
+			get
+			{
+				return rowPointers[mRows] - rowPointers[0];
+			}
+		}
+
+		/// <summary>
+		/// Where (row, col) is stored, or the bitwise complement of where it would be inserted.
+		/// Columns are kept in increasing order within each row.
+		/// </summary>
+		private unsafe int Find(int row, int col)
+		{
+			if (row < 0 || row >= mRows || col < 0 || col >= mCols)
+			{
+				throw new IndexOutOfBoundsException();
+			}
+			int p = rowPointers[row];
+			while (p < rowPointers[row + 1] && columnIndices[p] < col)
+			{
+				p++;
+			}
+			return (p < rowPointers[row + 1] && columnIndices[p] == col) ? p : ~p;
+		}
+
+		public unsafe Complex this[int row, int col]
+		{
+			get
+			{
+				if (_hermitian && row > col)
+				{
+					return Complex.Conjugate(this[col, row]);
+				}
+				int p = Find(row, col);
+				return (p >= 0) ? (Complex)values[p] : Complex.Zero;
+			}
+			set
+			{
+				if (_hermitian && row > col)
+				{
+					this[col, row] = Complex.Conjugate(value);
+					return;
+				}
+				int p = Find(row, col);
+				if (p < 0)
+				{
+					p = ~p;
+					int count = NumElements;
+					if (count == mCells)
+					{
+						Grow(Math.Max(count + 1, (int)Math.Ceiling(mCells * (double)_growFactor)));
+					}
+					for (int i = count; i > p; i--)
+					{
+						values[i] = values[i - 1];
+						columnIndices[i] = columnIndices[i - 1];
+					}
+					columnIndices[p] = col;
+					for (int i = row + 1; i <= mRows; i++)
+					{
+						rowPointers[i]++;
+					}
+				}
+				values[p] = value;
+			}
+		}
+
+		/// <summary>
+		/// Moves the entries into buffers with room for capacity of them.
+		/// </summary>
+		private unsafe void Grow(int capacity)
+		{
+			int count = NumElements;
+			_NML_Complex* newValues = Module1._malloc_Complex((ulong)capacity);
+			int* newColumns = Module1._malloc_int((ulong)capacity);
+			Module1.cblas_zcopy(count, values, 1, newValues, 1);
+			for (int i = 0; i < count; i++)
+			{
+				newColumns[i] = columnIndices[i];
+			}
+			Module1._free_mem_int(values);
+			Module1._free_mem_int(columnIndices);
+			values = newValues;
+			columnIndices = newColumns;
+			mCells = capacity;
+		}
+
+		/// <summary>
+		/// The entries of op(this) in storage order; with mirror set, a Hermitian matrix also gives
+		/// the lower triangle it doesn't store.
+		/// </summary>
+		private List<CSparseMatrixElement> Entries(TransposeMode mode, bool mirror)
+		{
+			List<CSparseMatrixElement> entries = new List<CSparseMatrixElement>();
+			CSparseMatrixEnum walker = new CSparseMatrixEnum(this);
+			while (walker.MoveNext())
+			{
+				CSparseMatrixElement e = (CSparseMatrixElement)walker.Current;
+				AddEntry(entries, mode, e.Row, e.Col, e.Value);
+				if (mirror && _hermitian && e.Row != e.Col)
+				{
+					AddEntry(entries, mode, e.Col, e.Row, Complex.Conjugate(e.Value));
+				}
+			}
+			return entries;
+		}
+
+		private static void AddEntry(List<CSparseMatrixElement> entries, TransposeMode mode, int row, int col, Complex value)
+		{
+			if (mode == TransposeMode.NotTransposed)
+			{
+				entries.Add(new CSparseMatrixElement(row, col, value));
+			}
+			else
+			{
+				entries.Add(new CSparseMatrixElement(col, row, (mode == TransposeMode.Transposed) ? value : Complex.Conjugate(value)));
+			}
+		}
+
+		private static int OpRows(TransposeMode mode, CSparseMatrix A)
+		{
+			return (mode == TransposeMode.NotTransposed) ? A.mRows : A.mCols;
+		}
+
+		private static int OpCols(TransposeMode mode, CSparseMatrix A)
+		{
+			return (mode == TransposeMode.NotTransposed) ? A.mCols : A.mRows;
+		}
+
+		/// <summary>
+		/// A + alpha·op(B). The sum stays Hermitian when both are and alpha is real.
+		/// </summary>
+		public static CSparseMatrix Add(CSparseMatrix A, Complex alpha, TransposeMode transB, CSparseMatrix B)
+		{
+			if (OpRows(transB, B) != A.mRows || OpCols(transB, B) != A.mCols)
+			{
+				throw new SizeMismatchException();
+			}
+			bool hermitian = A._hermitian && B._hermitian && alpha.Imaginary == 0;
+			CSparseMatrix z = new CSparseMatrix(A.mRows, A.mCols, A.NumElements + B.NumElements, A._growFactor);
+			z._hermitian = hermitian;
+			foreach (CSparseMatrixElement e in A.Entries(TransposeMode.NotTransposed, !hermitian))
+			{
+				z[e.Row, e.Col] += e.Value;
+			}
+			foreach (CSparseMatrixElement e in B.Entries(transB, !hermitian))
+			{
+				z[e.Row, e.Col] += alpha * e.Value;
+			}
+			return z;
+		}
+
+		/// <summary>
+		/// alpha·A. The product stays Hermitian when A is and alpha is real.
+		/// </summary>
+		public static CSparseMatrix Multiply(CSparseMatrix A, Complex alpha)
+		{
+			bool hermitian = A._hermitian && alpha.Imaginary == 0;
+			CSparseMatrix z = new CSparseMatrix(A.mRows, A.mCols, A.NumElements, A._growFactor);
+			z._hermitian = hermitian;
+			foreach (CSparseMatrixElement e in A.Entries(TransposeMode.NotTransposed, !hermitian))
+			{
+				z[e.Row, e.Col] = alpha * e.Value;
+			}
+			return z;
+		}
+
+		/// <summary>
+		/// The sparse product op(A)·B.
+		/// </summary>
+		public static CSparseMatrix Multiply(TransposeMode transA, CSparseMatrix A, CSparseMatrix B)
+		{
+			if (OpCols(transA, A) != B.mRows)
+			{
+				throw new SizeMismatchException();
+			}
+			List<CSparseMatrixElement>[] rowsOfB = new List<CSparseMatrixElement>[B.mRows];
+			foreach (CSparseMatrixElement e in B.Entries(TransposeMode.NotTransposed, true))
+			{
+				(rowsOfB[e.Row] = rowsOfB[e.Row] ?? new List<CSparseMatrixElement>()).Add(e);
+			}
+			SortedDictionary<long, Complex> sums = new SortedDictionary<long, Complex>();
+			foreach (CSparseMatrixElement a in A.Entries(transA, true))
+			{
+				if (rowsOfB[a.Col] == null)
+				{
+					continue;
+				}
+				foreach (CSparseMatrixElement b in rowsOfB[a.Col])
+				{
+					long key = (long)a.Row * B.mCols + b.Col;
+					Complex sum;
+					sums.TryGetValue(key, out sum);
+					sums[key] = sum + a.Value * b.Value;
+				}
+			}
+			CSparseMatrix z = new CSparseMatrix(OpRows(transA, A), B.mCols, sums.Count, A._growFactor);
+			foreach (KeyValuePair<long, Complex> sum in sums)
+			{
+				z[(int)(sum.Key / B.mCols), (int)(sum.Key % B.mCols)] = sum.Value;
+			}
+			return z;
+		}
+
+		/// <summary>
+		/// C = alpha·op(A)·B + beta·C.
+		/// </summary>
+		public static unsafe void Multiply(Complex alpha, TransposeMode transA, CSparseMatrix A, CMatrix B, Complex beta, CMatrix C)
+		{
+			if (OpCols(transA, A) != B.mRows || OpRows(transA, A) != C.mRows || B.mCols != C.mCols)
+			{
+				throw new SizeMismatchException();
+			}
+			Scale(C.nativeData, C.mCells, beta);
+			foreach (CSparseMatrixElement e in A.Entries(transA, true))
+			{
+				for (int j = 0; j < B.mCols; j++)
+				{
+					C.nativeData[e.Row + j * C.mRows] = C.nativeData[e.Row + j * C.mRows] + alpha * e.Value * B.nativeData[e.Col + j * B.mRows];
+				}
+			}
+		}
+
+		/// <summary>
+		/// y = alpha·op(A)·x + beta·y.
+		/// </summary>
+		public static unsafe void Multiply(Complex alpha, TransposeMode transA, CSparseMatrix A, CVector x, Complex beta, CVector y)
+		{
+			if (OpCols(transA, A) != x.Length || OpRows(transA, A) != y.Length)
+			{
+				throw new SizeMismatchException();
+			}
+			Scale(y.nativeData, y.Length, beta);
+			foreach (CSparseMatrixElement e in A.Entries(transA, true))
+			{
+				y.nativeData[e.Row] = y.nativeData[e.Row] + alpha * e.Value * x.nativeData[e.Col];
+			}
+		}
+
+		/// <summary>
+		/// Multiplies by beta; a zero beta clears the data, so that what it held is never read.
+		/// </summary>
+		private static unsafe void Scale(_NML_Complex* data, int count, Complex beta)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				data[i] = (beta == Complex.Zero) ? Complex.Zero : beta * data[i];
+			}
+		}
+
+		/// <summary>
+		/// Drops the stored entries whose magnitude is at most tolerance; with shrink set the
+		/// capacity then fits the entries that are left.
+		/// </summary>
+		public unsafe void RemoveZeros(double tolerance, [MarshalAs(UnmanagedType.U1)] bool shrink)
+		{
+			int kept = 0, start = 0;
+			for (int row = 0; row < mRows; row++)
+			{
+				int end = rowPointers[row + 1];
+				for (int p = start; p < end; p++)
+				{
+					if (Complex.Abs(values[p]) > tolerance)
+					{
+						values[kept] = values[p];
+						columnIndices[kept] = columnIndices[p];
+						kept++;
+					}
+				}
+				rowPointers[row + 1] = kept;
+				start = end;
+			}
+			if (shrink)
+			{
+				Grow(Math.Max(1, kept));
+			}
+		}
+
+		/// <summary>
+		/// Sets each cell with probability density to a value whose real and imaginary parts are
+		/// uniform from lowerBound up to upperBound. A seed of 0 draws from the library's shared
+		/// generator. A Hermitian matrix gets its upper triangle filled, with a real diagonal.
+		/// </summary>
+		public void FillRandom(double density, double lowerBound, double upperBound, int seed)
+		{
+			Random random = RandomServer.GetRandom(seed);
+			for (int row = 0; row < mRows; row++)
+			{
+				for (int col = _hermitian ? row : 0; col < mCols; col++)
+				{
+					if (random.NextDouble() < density)
+					{
+						double re = lowerBound + (upperBound - lowerBound) * random.NextDouble();
+						double im = lowerBound + (upperBound - lowerBound) * random.NextDouble();
+						this[row, col] = new Complex(re, (_hermitian && row == col) ? 0 : im);
+					}
+				}
+			}
 		}
 
 		[HandleProcessCorruptedStateExceptions()]

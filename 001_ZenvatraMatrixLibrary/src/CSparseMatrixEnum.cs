@@ -32,6 +32,40 @@ namespace Zenvatra.MatrixLibrary
 			this._base = *matrix.ia;
 		}
 
+		/// <summary>
+		/// Steps to the next stored entry, in row-then-column order.
+		/// </summary>
+		public virtual unsafe bool MoveNext()
+		{
+			if (this._ip + 1 >= this._ipHi)
+			{
+				this._ip = this._ipHi;
+				return false;
+			}
+			this._ip++;
+			while (this._matrix.ia[this._row + 1] - this._base <= this._ip)
+			{
+				this._row++;
+			}
+			this._col = this._matrix.columnIndices[this._ip] - this._base;
+			return true;
+		}
+
+		/// <summary>
+		/// The entry the enumerator stands on, or null before the first and after the last.
+		/// </summary>
+		public virtual unsafe object Current
+		{
+			get
+			{
+				if (this._ip < 0 || this._ip >= this._ipHi)
+				{
+					return null;
+				}
+				return new CSparseMatrixElement(this._row, this._col, this._matrix.values[this._ip]);
+			}
+		}
+
 		public virtual void Reset()
 		{
 			this._row = 0;
