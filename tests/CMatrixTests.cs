@@ -105,6 +105,7 @@ namespace Zenvatra.MatrixLibrary.Tests
             CMatrix a = new Complex[,] { { 1 + I, 2, 3 }, { 4, 5 - I, 6 } };
             Assert.True(a.Real().ToCMatrix() == new Complex[,] { { 1, 2, 3 }, { 4, 5, 6 } });
             Assert.Equal(new Complex[] { 1 + I, 5 - I }, (Complex[])a.Diagonal());
+            Assert.Equal(new Complex[] { 1, 4 }, (Complex[])new CMatrix(new Complex[,] { { 1, 2 }, { 3, 4 } }).Diagonal());
             Assert.Equal(new Complex[] { 1 + I, 5 - I }, (Complex[])a.Transpose().Diagonal());
         }
 
@@ -193,7 +194,7 @@ namespace Zenvatra.MatrixLibrary.Tests
             Assert.NotEqual(a.DataPtr, clone.DataPtr);
             CMatrix back = RoundTrip(a);
             Assert.Equal(a.ToArray(), back.ToArray());
-            long before = NmlConfiguration.TotalMemory;
+            long before = Licensed.SettledMemory();
             back.Dispose();
             back.Dispose();
             Assert.Equal(IntPtr.Zero, back.DataPtr);

@@ -215,7 +215,7 @@ namespace Zenvatra.MatrixLibrary.Tests
             var back = CMatrixTests.RoundTrip(a);
             Assert.Equal(Cells(a), Cells(back));
             Assert.Equal(a.GrowFactor, back.GrowFactor);
-            long before = NmlConfiguration.TotalMemory;
+            long before = Licensed.SettledMemory();
             back.Dispose();
             back.Dispose();
             Assert.True(NmlConfiguration.TotalMemory < before);

@@ -15,6 +15,16 @@ namespace Zenvatra.MatrixLibrary.Tests
         internal static readonly FieldInfo Instance =
             typeof(NmlConfiguration).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
 
+        /// <summary>
+        /// The native memory the library holds once every finalizer that was due has run.
+        /// </summary>
+        internal static long SettledMemory()
+        {
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            return NmlConfiguration.TotalMemory;
+        }
+
         internal static void Begin()
         {
             if (Instance.GetValue(null) == null)

@@ -157,7 +157,7 @@ namespace Zenvatra.MatrixLibrary.Tests
         [Fact]
         public void DisposeFreesTheNativeMemoryOnce()
         {
-            long before = NmlConfiguration.TotalMemory;
+            long before = Licensed.SettledMemory();
             Vector x = new Vector(1000);
             Assert.Equal(before + 8000, NmlConfiguration.TotalMemory);
             x.Dispose();
