@@ -25,6 +25,9 @@ namespace Zenvatra.MatrixLibrary.Tests
                 Assert.Throws<LicenseException>(() => new Vector(new double[] { 1 }));
                 Assert.Throws<LicenseException>(() => new Vector(3));
                 Assert.Throws<LicenseException>(() => new Matrix(2, 2));
+                Assert.Throws<LicenseException>(() => new CVector(2));
+                Assert.Throws<LicenseException>(() => new CMatrix(2, 2));
+                Assert.Throws<LicenseException>(() => new CSparseMatrix(2, 2));
             }
             finally
             {
