@@ -74,7 +74,7 @@ namespace Zenvatra.MatrixLibrary
             Marshal.FreeHGlobal(new IntPtr(block));
         }
 
-        internal const int ColMajor = 102, NoTrans = 111, Trans = 112, ConjTrans = 113, Left = 141, Upper = 121, NonUnit = 131;
+        internal const int ColMajor = 102, NoTrans = 111, Left = 141, Upper = 121, NonUnit = 131;
 
         [DllImport(Blas)] internal static extern void cblas_dcopy(int n, double* x, int incx, double* y, int incy);
         [DllImport(Blas)] internal static extern void cblas_zcopy(int n, _NML_Complex* x, int incx, _NML_Complex* y, int incy);
