@@ -129,6 +129,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
             this.offsetY = skin.offsetY;
             this.bitmapShadow = skin.bitmapShadow;
             this.bitmapBackground = skin.bitmapBackground;
+            this.urlSource = skin.urlSource;
+            this.isrc = skin.isrc;
             children.Changed -= new EventHandler(Children_Changed);
             children = new Shadow(skin.Children);
             // Forward changes of the new Shadow so they raise this skin's ChangedHandler.
@@ -523,9 +525,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
                 if (this.shadowOffsetY != 1)
                     writer.WriteAttributeString("doy", XmlConvert.ToString(shadowOffsetY));
 
-                // A URL takes precedence; inline base64 content is written only when there is no
-                // URL.
-                if (urlSource != null || isrc != null)
+                // A URL takes precedence; otherwise the bitmap is written as inline base64 content.
+                if (urlSource != null || bitmapBackground != null)
                 {
                     writer.WriteStartElement("Image");
                     if (urlSource != null)
@@ -556,8 +557,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
         /// <summary>
         /// The default checks here must stay in step with the per-attribute conditions in WriteXml.
-        /// The bitmap itself is not checked, only its URL or cached base64 text. With
-        /// includeChildren false, the Shadow is ignored.
+        /// With includeChildren false, the Shadow is ignored.
         /// </summary>
         public bool HasSettings(bool includeChildren)
         {
@@ -576,7 +576,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
                 (this.shadowOffsetX != 1) ||
                 (this.shadowOffsetY != 1) ||
                 urlSource != null ||
-                isrc != null)
+                bitmapBackground != null)
             {
                 return true;
             }
@@ -738,7 +738,6 @@ namespace Zenvatra.MatrixLibrary.Licensing
                                 {
                                     this.bitmapBackground = System.Drawing.Image.FromStream(strm) as Bitmap;
                                 }
-                                reader.Read();
                             }
                             break;
                         case "Shadow":

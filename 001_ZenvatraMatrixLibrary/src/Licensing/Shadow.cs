@@ -235,6 +235,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 				blur = 3;
 			}
 			visible = reader.GetAttribute("v") != "false";
+			// The element is consumed, as the Skin that reads it expects.
+			reader.Skip();
 			return true;
 		}
 
