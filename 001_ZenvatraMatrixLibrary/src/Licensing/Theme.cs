@@ -70,9 +70,9 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
 		public Theme()
 		{
-			((IThemeTable)properties).AddChanged(new LicenseNoticeHandler(this.OnImagesChanged));
+			((IThemeTable)properties).AddChanged(new LicenseNoticeHandler(this.OnPropertiesChanged));
 			colors.AddChanged(new LicenseNoticeHandler(OnColorsChanged));
-			images.AddChanged(new LicenseNoticeHandler(this.OnPropertiesChanged));
+			images.AddChanged(new LicenseNoticeHandler(this.OnImagesChanged));
 		}
 
 		private void OnPropertiesChanged(object sender, LicenseNoticeArgs e)
@@ -126,7 +126,10 @@ namespace Zenvatra.MatrixLibrary.Licensing
 				this.images.GetEntries().Add(de.Key, de.Value);
 
 			if (theme.buttonSkin != null)
+			{
 				this.buttonSkin = new ControlSkin(theme.buttonSkin);
+				this.buttonSkin.AddChangedHandler(new EventHandler(this.OnSkinChanged));
+			}
 
 			// Color.Empty means keep the copied colors. FromArgb(0) is not equal to Empty and
 			// would still be applied.
@@ -337,12 +340,12 @@ namespace Zenvatra.MatrixLibrary.Licensing
 								break;
 
 							case "Images":
-								if (!properties.ReadXml(reader))
+								if (!images.ReadXml(reader))
 									return false;
 								break;
 
 							case "Properties":
-								if (!images.ReadXml(reader))
+								if (!properties.ReadXml(reader))
 									return false;
 								break;
 
