@@ -97,10 +97,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
     public int IndexOf4(string item)
     {
       int index = f().IndexOf(item);
-      // When ignoreCase is set the exact-match result is returned directly, so the
-      // case-insensitive scan runs only in the case-sensitive mode. This is the reverse of what
-      // the flag name suggests, and callers depend on that order.
-      if (ignoreCase || index >= 0)
+      // An exact match is returned directly; with IgnoreCase set, a case-insensitive scan follows.
+      if (!ignoreCase || index >= 0)
         return index;
 
       for (index = 0; index < Count; index++)
@@ -200,10 +198,6 @@ namespace Zenvatra.MatrixLibrary.Licensing
         }
 
       }
-
-      // One more node is consumed after the loop to move past the collection.
-      if (collectionName != null)
-        reader.Read();
 
       return true;
     }
