@@ -11,7 +11,7 @@ internal class LocObject
             // The object is created on the first read of Default, and later reads return that same
             // instance.
             if (_o == null)
-                _o = new object();
+                System.Threading.Interlocked.CompareExchange(ref _o, new object(), null);
             return _o;
         }
     }

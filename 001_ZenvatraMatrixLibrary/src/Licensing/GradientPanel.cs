@@ -52,6 +52,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
         private void ResetGradientColor()
         {
             gradientColor = Color.Empty;
+            Invalidate();
         }
 
         /// <summary>
@@ -114,6 +115,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
         private void ResetRectOffset()
         {
             rectOffset = Point.Empty;
+            Invalidate();
         }
 
         public Point SizePercent
@@ -144,6 +146,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
         private void ResetSizePercent()
         {
             sizePercent = new Point(100, 100);
+            Invalidate();
         }
 
         public Image Picture
@@ -180,6 +183,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
         private void ResetImageLocation()
         {
             imageLocation = Point.Empty;
+            Invalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -220,6 +224,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
                     clientRectangle.Y += rectOffset.Y;
                 }
 
+                // Scaling can truncate a side to zero, and the brushes reject an empty rectangle.
+                if (clientRectangle.Width > 0 && clientRectangle.Height > 0)
                 switch (gradientStyle)
                 {
                     case ServerMode.A:

@@ -307,7 +307,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
                     if (pi != null)
                     {
                         // Assign the value to the property in the object
-                        if (pi.PropertyType == typeof(string) && pi.CanWrite && pi.CanRead)
+                        if (pi.PropertyType == typeof(string) && pi.CanWrite && pi.CanRead && pi.GetIndexParameters().Length == 0)
                         {
                             resValue = pi.GetValue(root, users) as string;
                             // A lone "#" is not a key; the value needs at least one character
