@@ -127,8 +127,9 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
     public static CMatrix operator *(CMatrix A, Matrix B)
     {
         // Converts the real matrix to complex first, so the product runs through the complex
-        // multiply.
-        return A * B.ToCMatrix();
+        // multiply; the complex copy is disposed once the product is made.
+        using (CMatrix b = B.ToCMatrix())
+            return A * b;
     }
     
     /// <summary>
@@ -267,10 +268,11 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
     /// <exception cref="SizeMismatchException">Size of the matrices do not match.</exception>
     public static CMatrix Multiply(CMatrix A, Matrix B)
     {
-        // B is converted to complex. The temporary from ToCMatrix is not disposed here.
+        // B is converted to complex, and the temporary from ToCMatrix is disposed after use.
         CMatrix z = new CMatrix(A.mRows, B.mCols);
-        Multiply(Complex.One, TransposeMode.NotTransposed, A,
-            TransposeMode.NotTransposed, B.ToCMatrix(), Complex.Zero, z);
+        using (CMatrix b = B.ToCMatrix())
+            Multiply(Complex.One, TransposeMode.NotTransposed, A,
+                TransposeMode.NotTransposed, b, Complex.Zero, z);
         return z;
     }
 
@@ -942,10 +944,13 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
    public CMatrix Times(CVector x)
    {
        // The product is A times x, a vector of length Rows. x must have Cols elements.
-       CVector z = new CVector(mRows);
-       Multiply(Complex.One, TransposeMode.NotTransposed, this, x, Complex.Zero, z);
-       // The vector is returned through the vector-to-matrix conversion, as a Rows-by-1 matrix.
-       return z;
+       using (CVector z = new CVector(mRows))
+       {
+           Multiply(Complex.One, TransposeMode.NotTransposed, this, x, Complex.Zero, z);
+           // The vector is returned through the vector-to-matrix conversion, as a Rows-by-1 matrix
+           // that copies its data, so the vector itself is disposed.
+           return z;
+       }
    }
 
    /// <summary>

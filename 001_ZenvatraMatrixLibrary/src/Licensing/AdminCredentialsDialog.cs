@@ -325,10 +325,15 @@ namespace Zenvatra.MatrixLibrary.Licensing
                     else
                         MessageBoxHelper.Show(this, "UI_CouldNotAuthorizeLicense", null, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
-				catch (Win32Exception)
+				catch (Win32Exception ex)
 				{
-                    if (proc != null)
-                        MessageBoxHelper.Show(this, proc.StandardOutput.ToString());
+                    // The helper could not be started or failed; its output is not redirected, so
+                    // the exception's own message is shown.
+                    MessageBoxHelper.Show(this, ex.Message);
+				}
+				finally
+				{
+                    proc?.Dispose();
 				}
 
 				// The helper path ends here, so the logon code below runs only when no helper is

@@ -175,7 +175,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
 		private static byte Clamp(int src, int offset)
 		{
-			uint v = (uint)(src + offset);
+			int v = src + offset;
 
 			return (v < 0 ? (byte)0 : (v > 255 ? (byte)255 : (byte)v));
 		}

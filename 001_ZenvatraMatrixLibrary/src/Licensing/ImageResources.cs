@@ -47,11 +47,12 @@ namespace Zenvatra.MatrixLibrary.Licensing
 				// tries again.
 				using (MemoryStream memoryStream = new MemoryStream(FirstImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
 					// Image.FromStream needs its stream kept open for as long as the image lives,
 					// so the decoded picture is copied into a new Bitmap of the same size. The
-					// copy stays valid after the using block disposes the memory stream.
-					firstImage = new System.Drawing.Bitmap(image, image.Size);
+					// copy stays valid after the using blocks dispose the decoded picture and the
+					// memory stream.
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						firstImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			// Every later call returns this same shared instance, so callers must not dispose it
@@ -66,8 +67,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(SecondImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					secondImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						secondImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return secondImage;
@@ -79,8 +80,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(ThirdImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					thirdImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						thirdImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return thirdImage;
@@ -92,8 +93,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(FourthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					fourthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						fourthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return fourthImage;
@@ -105,8 +106,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(FifthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					fifthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						fifthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return fifthImage;
@@ -118,8 +119,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(SixthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					sixthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						sixthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return sixthImage;
@@ -131,8 +132,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(SeventhImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					seventhImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						seventhImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return seventhImage;
@@ -144,8 +145,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(EighthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					eighthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						eighthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return eighthImage;
@@ -157,8 +158,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(NinthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					ninthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						ninthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return ninthImage;
@@ -170,8 +171,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(TenthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					tenthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						tenthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return tenthImage;
@@ -183,8 +184,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(EleventhImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					eleventhImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						eleventhImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return eleventhImage;
@@ -196,8 +197,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(TwelfthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					twelfthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						twelfthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return twelfthImage;
@@ -209,8 +210,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(ThirteenthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					thirteenthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						thirteenthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return thirteenthImage;
@@ -241,8 +242,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(FourteenthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					fourteenthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						fourteenthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return fourteenthImage;
@@ -254,8 +255,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				using (MemoryStream memoryStream = new MemoryStream(FifteenthImageBytes))
 				{
-					System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream);
-					fifteenthImage = new System.Drawing.Bitmap(image, image.Size);
+					using (System.Drawing.Image image = System.Drawing.Image.FromStream(memoryStream))
+						fifteenthImage = new System.Drawing.Bitmap(image, image.Size);
 				}
 			}
 			return fifteenthImage;

@@ -131,7 +131,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 		        if ( this.showsBrowser )
 		        {
 		            IntPtr dc = e.Graphics.GetHdc();
-		            NativeMethods.A( this.htmlView.Handle, 791u, IntPtr.Zero, ( IntPtr ) 22 );
+		            NativeMethods.A( this.htmlView.Handle, 791u, dc, ( IntPtr ) 22 );
 		            e.Graphics.ReleaseHdc( dc );
 		        }
 		        this.printRequested = false;
