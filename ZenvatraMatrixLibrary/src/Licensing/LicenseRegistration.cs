@@ -2,7 +2,7 @@ using System;
 
 namespace Zenvatra.MatrixLibrary.Licensing
 {
-	internal sealed class LicenseState2
+	internal sealed class LicenseRegistration
 	{
 		private string licenseKey;
 
