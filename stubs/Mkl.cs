@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace Zenvatra.MatrixLibrary
 {
-    internal static partial class Module1
+    internal static partial class NativeMath
     {
         private static int dynamicThreads = 1;
 

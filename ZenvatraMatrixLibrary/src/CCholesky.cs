@@ -25,7 +25,7 @@ public class CCholesky: IDisposable
         {
 	    // The pointer is cleared right after the free, so it never keeps an address that has been
 	    // released.
-	    Module1._free_mem_int(a);   a = null;
+	    NativeMath._free_mem_int(a);   a = null;
         }
         _disposed = true;
     }
@@ -35,7 +35,7 @@ public class CCholesky: IDisposable
         // unmanaged side.
         if (!_disposed)
         {
-	    Module1._free_mem_int(a);   a = null;
+	    NativeMath._free_mem_int(a);   a = null;
         }
     }
     public int Size
@@ -67,7 +67,7 @@ public class CCholesky: IDisposable
             // true.
             if (!_disposed)
             {
-                Module1._free_mem_int(a);   a = null;
+                NativeMath._free_mem_int(a);   a = null;
             }
             _disposed = true;
         }

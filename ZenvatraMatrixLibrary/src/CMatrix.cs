@@ -62,7 +62,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         {
 	    // The pointer is nulled after freeing, so DataPtr then reports zero instead of a released
 	    // address.
-	    Module1._free_mem_int(nativeData); nativeData = null;
+	    NativeMath._free_mem_int(nativeData); nativeData = null;
         }
         _disposed = true;
     }
@@ -75,7 +75,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         // Frees native memory without setting the disposed flag.
         if (!_disposed)
         {
-	    Module1._free_mem_int(nativeData);   nativeData = null; 
+	    NativeMath._free_mem_int(nativeData);   nativeData = null; 
         }
     }
 
@@ -235,7 +235,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         Matrix m = new Matrix(this.mRows, this.mCols);
         // Elements are stored as interleaved real and imaginary doubles, so stride 2 from the
         // first double picks every real part. For 3 cells it reads doubles 0, 2 and 4.
-        Module1.cblas_dcopy(mCells, (double *)nativeData, 2, m.a, 1);
+        NativeMath.cblas_dcopy(mCells, (double *)nativeData, 2, m.a, 1);
         return m;
     }
 
@@ -1123,7 +1123,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         mRows = rows;
         mCols = cols;
         mCells = rows * cols;
-        nativeData = Module1._malloc_Complex((ulong)mCells);
+        nativeData = NativeMath._malloc_Complex((ulong)mCells);
     }
 
     /// <summary>
@@ -1143,7 +1143,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
     /// </summary>
     public unsafe CMatrix(CMatrix A) : this(A.mRows, A.mCols)
     {
-        Module1.cblas_zcopy(mCells, A.nativeData, 1, nativeData, 1);
+        NativeMath.cblas_zcopy(mCells, A.nativeData, 1, nativeData, 1);
     }
 
     /// <summary>
@@ -1154,8 +1154,8 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         mRows = rows;
         mCols = cols;
         mCells = rows * cols;
-        nativeData = Module1._malloc_Complex((ulong)mCells);
-        Module1.cblas_zcopy(mCells, data, 1, nativeData, 1);
+        nativeData = NativeMath._malloc_Complex((ulong)mCells);
+        NativeMath.cblas_zcopy(mCells, data, 1, nativeData, 1);
     }
 
     /// <summary>
@@ -1282,7 +1282,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
     {
         CMatrix z = new CMatrix(mCols, mRows);
         for (int j = 0; j < mCols; j++)
-            Module1.cblas_zcopy(mRows, nativeData + j * mRows, 1, z.nativeData + j, mCols);
+            NativeMath.cblas_zcopy(mRows, nativeData + j * mRows, 1, z.nativeData + j, mCols);
         return z;
     }
 
@@ -1294,10 +1294,10 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
     {
         if ((long)rows * cols > NmlConfiguration.MaxSize)
             throw new InvalidSizeException();
-        _NML_Complex* data = Module1._malloc_Complex((ulong)((long)rows * cols));
+        _NML_Complex* data = NativeMath._malloc_Complex((ulong)((long)rows * cols));
         for (int j = 0; j < Math.Min(cols, mCols); j++)
-            Module1.cblas_zcopy(Math.Min(rows, mRows), nativeData + j * mRows, 1, data + j * rows, 1);
-        Module1._free_mem_int(nativeData);
+            NativeMath.cblas_zcopy(Math.Min(rows, mRows), nativeData + j * mRows, 1, data + j * rows, 1);
+        NativeMath._free_mem_int(nativeData);
         nativeData = data;
         mRows = rows;
         mCols = cols;
@@ -1324,8 +1324,8 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
             if (A.mRows != B.mRows)
                 throw new SizeMismatchException("Matrices do not have the same number of rows.");
             z = new CMatrix(A.mRows, A.mCols + B.mCols);
-            Module1.cblas_zcopy(A.mCells, A.nativeData, 1, z.nativeData, 1);
-            Module1.cblas_zcopy(B.mCells, B.nativeData, 1, z.nativeData + A.mCells, 1);
+            NativeMath.cblas_zcopy(A.mCells, A.nativeData, 1, z.nativeData, 1);
+            NativeMath.cblas_zcopy(B.mCells, B.nativeData, 1, z.nativeData + A.mCells, 1);
         }
         else
         {
@@ -1334,8 +1334,8 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
             z = new CMatrix(A.mRows + B.mRows, A.mCols);
             for (int j = 0; j < A.mCols; j++)
             {
-                Module1.cblas_zcopy(A.mRows, A.nativeData + j * A.mRows, 1, z.nativeData + j * z.mRows, 1);
-                Module1.cblas_zcopy(B.mRows, B.nativeData + j * B.mRows, 1, z.nativeData + j * z.mRows + A.mRows, 1);
+                NativeMath.cblas_zcopy(A.mRows, A.nativeData + j * A.mRows, 1, z.nativeData + j * z.mRows, 1);
+                NativeMath.cblas_zcopy(B.mRows, B.nativeData + j * B.mRows, 1, z.nativeData + j * z.mRows + A.mRows, 1);
             }
         }
         return z;
@@ -1361,7 +1361,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         if (OpRows(transB, B) != k || C.mRows != m || C.mCols != n)
             throw new SizeMismatchException();
         _NML_Complex a = alpha, b = beta;
-        Module1.cblas_zgemm(Module1.ColMajor, Module1.NoTrans + (int)transA, Module1.NoTrans + (int)transB,
+        NativeMath.cblas_zgemm(NativeMath.ColMajor, NativeMath.NoTrans + (int)transA, NativeMath.NoTrans + (int)transB,
             m, n, k, &a, A.nativeData, Math.Max(1, A.mRows), B.nativeData, Math.Max(1, B.mRows),
             &b, C.nativeData, Math.Max(1, C.mRows));
     }
@@ -1375,7 +1375,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         if (OpCols(transA, A) != x.Length || OpRows(transA, A) != y.Length)
             throw new SizeMismatchException();
         _NML_Complex a = alpha, b = beta;
-        Module1.cblas_zgemv(Module1.ColMajor, Module1.NoTrans + (int)transA, A.mRows, A.mCols,
+        NativeMath.cblas_zgemv(NativeMath.ColMajor, NativeMath.NoTrans + (int)transA, A.mRows, A.mCols,
             &a, A.nativeData, Math.Max(1, A.mRows), x.nativeData, 1, &b, y.nativeData, 1);
     }
 
@@ -1447,7 +1447,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
         {
             if (!_disposed)
             {
-	        Module1._free_mem_int(nativeData);   nativeData = null;
+	        NativeMath._free_mem_int(nativeData);   nativeData = null;
             }
             _disposed = true;
         }
@@ -1510,7 +1510,7 @@ public partial class CVector : ICloneable, ISerializable, IDisposable
         // The flag keeps the same block from being freed twice.
         if (!_disposed)
         {
-	    Module1._free_mem_int(nativeData); nativeData = null;
+	    NativeMath._free_mem_int(nativeData); nativeData = null;
         }
         _disposed = true;
     }
@@ -1523,7 +1523,7 @@ public partial class CVector : ICloneable, ISerializable, IDisposable
         // Frees native memory without setting the disposed flag.
         if (!_disposed)
         {
-	    Module1._free_mem_int(nativeData); nativeData = null;
+	    NativeMath._free_mem_int(nativeData); nativeData = null;
         }
     }
 
@@ -1542,11 +1542,11 @@ public partial class CVector : ICloneable, ISerializable, IDisposable
         mCells = size;
         // This constructor always allocates its own block, so the vector never shares memory with
         // the source.
-        _NML_Complex* realA = Module1._malloc_Complex((ulong)size);
+        _NML_Complex* realA = NativeMath._malloc_Complex((ulong)size);
         nativeData = realA;
         // Copies size elements, reading the source every step elements. With step 1 this is a
         // plain copy; with Rows+1 it collects a diagonal.
-        Module1.cblas_zcopy(mCells, newa, step, realA, 1);
+        NativeMath.cblas_zcopy(mCells, newa, step, realA, 1);
     }
 
     /// <summary>
@@ -1803,7 +1803,7 @@ public partial class CVector : ICloneable, ISerializable, IDisposable
   public unsafe double Norm()
   {
       // Euclidean length over all elements with unit stride.
-      return Module1.cblas_dznrm2(mCells, nativeData, 1);
+      return NativeMath.cblas_dznrm2(mCells, nativeData, 1);
   }
 
   /// <summary>
@@ -1814,7 +1814,7 @@ public partial class CVector : ICloneable, ISerializable, IDisposable
   {
       // Uses the BLAS dzasum sum, which adds |re|+|im| for each element rather than the modulus.
       // For 3+4i it adds 7, not 5.
-      return Module1.cblas_dzasum(mCells, nativeData, 1);
+      return NativeMath.cblas_dzasum(mCells, nativeData, 1);
   }
 
 /// <summary>
@@ -1827,7 +1827,7 @@ public unsafe Vector Real()
     // The result has the same length and holds only the real parts.
     Vector v = new Vector(mCells);
     // Stride 2 over the interleaved doubles picks the real parts, from offsets 0, 2, 4 and so on.
-    Module1.cblas_dcopy(mCells, (double *)nativeData, 2, v.Data, 1);
+    NativeMath.cblas_dcopy(mCells, (double *)nativeData, 2, v.Data, 1);
     return v;
 }
 
@@ -2013,7 +2013,7 @@ public unsafe CMatrix ToCMatrix()
         if (length > NmlConfiguration.MaxSize)
             throw new InvalidSizeException();
         mCells = length;
-        nativeData = Module1._malloc_Complex((ulong)length);
+        nativeData = NativeMath._malloc_Complex((ulong)length);
     }
 
     /// <summary>
@@ -2052,9 +2052,9 @@ public unsafe CMatrix ToCMatrix()
     {
         if (length > NmlConfiguration.MaxSize)
             throw new InvalidSizeException();
-        _NML_Complex* data = Module1._malloc_Complex((ulong)length);
-        Module1.cblas_zcopy(Math.Min(length, mCells), nativeData, 1, data, 1);
-        Module1._free_mem_int(nativeData);
+        _NML_Complex* data = NativeMath._malloc_Complex((ulong)length);
+        NativeMath.cblas_zcopy(Math.Min(length, mCells), nativeData, 1, data, 1);
+        NativeMath._free_mem_int(nativeData);
         nativeData = data;
         mCells = length;
     }
@@ -2201,7 +2201,7 @@ public unsafe CMatrix ToCMatrix()
             if (!_disposed)
             {
 	        // The pointer is nulled after freeing, so it never keeps a released address.
-	        Module1._free_mem_int(nativeData); nativeData = null;
+	        NativeMath._free_mem_int(nativeData); nativeData = null;
             }
             _disposed = true;
         }

@@ -37,22 +37,22 @@ namespace Zenvatra.MatrixLibrary
             mRows = A.mRows;
             mCols = A.mCols;
             k = Math.Min(mRows, mCols);
-            s = Module1._malloc_double((ulong)k);
+            s = NativeMath._malloc_double((ulong)k);
             byte job = valuesOnly ? (byte)'N' : (byte)'S';
             if (!valuesOnly)
             {
-                u = Module1._malloc_Complex((ulong)(mRows * k));
-                vt = Module1._malloc_Complex((ulong)(k * mCols));
+                u = NativeMath._malloc_Complex((ulong)(mRows * k));
+                vt = NativeMath._malloc_Complex((ulong)(k * mCols));
             }
             int m = mRows, n = mCols, lda = Math.Max(1, m), ldvt = Math.Max(1, k), lwork = -1, info;
             _NML_Complex size;
             using (CMatrix copy = new CMatrix(A))
             fixed (double* rwork = new double[5 * k + 1])
             {
-                Module1.zgesvd_(&job, &job, &m, &n, copy.nativeData, &lda, s, u, &lda, vt, &ldvt, &size, &lwork, rwork, &info, (UIntPtr)1, (UIntPtr)1);
+                NativeMath.zgesvd_(&job, &job, &m, &n, copy.nativeData, &lda, s, u, &lda, vt, &ldvt, &size, &lwork, rwork, &info, (UIntPtr)1, (UIntPtr)1);
                 lwork = Math.Max(1, (int)size.re);
                 fixed (_NML_Complex* work = new _NML_Complex[lwork])
-                    Module1.zgesvd_(&job, &job, &m, &n, copy.nativeData, &lda, s, u, &lda, vt, &ldvt, work, &lwork, rwork, &info, (UIntPtr)1, (UIntPtr)1);
+                    NativeMath.zgesvd_(&job, &job, &m, &n, copy.nativeData, &lda, s, u, &lda, vt, &ldvt, work, &lwork, rwork, &info, (UIntPtr)1, (UIntPtr)1);
             }
         }
 
@@ -106,11 +106,11 @@ namespace Zenvatra.MatrixLibrary
         {
             if (!_disposed)
             {
-                Module1._free_mem_int(s);
+                NativeMath._free_mem_int(s);
                 s = null;
-                Module1._free_mem_int(u);
+                NativeMath._free_mem_int(u);
                 u = null;
-                Module1._free_mem_int(vt);
+                NativeMath._free_mem_int(vt);
                 vt = null;
             }
         }

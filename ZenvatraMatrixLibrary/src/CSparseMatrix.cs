@@ -107,11 +107,11 @@ namespace Zenvatra.MatrixLibrary
 		{
 			if (!_disposed)
 			{
-				Module1._free_mem_int(rowPointers);
+				NativeMath._free_mem_int(rowPointers);
 				rowPointers = null;
-				Module1._free_mem_int(columnIndices);
+				NativeMath._free_mem_int(columnIndices);
 				columnIndices = null;
-				Module1._free_mem_int(values);
+				NativeMath._free_mem_int(values);
 				values = null;
 			}
 		}
@@ -564,9 +564,9 @@ namespace Zenvatra.MatrixLibrary
 			mCells = Math.Max(1, capacity);
 			GrowFactor = growFactor;
 			_hermitian = hermitian;
-			values = Module1._malloc_Complex((ulong)mCells);
-			columnIndices = Module1._malloc_int((ulong)mCells);
-			rowPointers = Module1._malloc_int((ulong)rows + 1);
+			values = NativeMath._malloc_Complex((ulong)mCells);
+			columnIndices = NativeMath._malloc_int((ulong)mCells);
+			rowPointers = NativeMath._malloc_int((ulong)rows + 1);
 		}
 
 		private unsafe void InitSer(SerializationInfo info)
@@ -704,15 +704,15 @@ namespace Zenvatra.MatrixLibrary
 		private unsafe void Grow(int capacity)
 		{
 			int count = NumElements;
-			_NML_Complex* newValues = Module1._malloc_Complex((ulong)capacity);
-			int* newColumns = Module1._malloc_int((ulong)capacity);
-			Module1.cblas_zcopy(count, values, 1, newValues, 1);
+			_NML_Complex* newValues = NativeMath._malloc_Complex((ulong)capacity);
+			int* newColumns = NativeMath._malloc_int((ulong)capacity);
+			NativeMath.cblas_zcopy(count, values, 1, newValues, 1);
 			for (int i = 0; i < count; i++)
 			{
 				newColumns[i] = columnIndices[i];
 			}
-			Module1._free_mem_int(values);
-			Module1._free_mem_int(columnIndices);
+			NativeMath._free_mem_int(values);
+			NativeMath._free_mem_int(columnIndices);
 			values = newValues;
 			columnIndices = newColumns;
 			mCells = capacity;

@@ -28,9 +28,9 @@ namespace Zenvatra.MatrixLibrary
 		{
 			if (!_disposed)
 			{
-				Module1._free_mem_int(eigenvectorData);
+				NativeMath._free_mem_int(eigenvectorData);
 				eigenvectorData = null;
-				Module1._free_mem_int(eigenvalueData);
+				NativeMath._free_mem_int(eigenvalueData);
 				eigenvalueData = null;
 			}
 		}

@@ -30,8 +30,8 @@ namespace Zenvatra.MatrixLibrary
             // Skipped once disposed, so repeated Dispose calls never free the same pointer twice.
             if (!_disposed)
             {
-                Module1._free_mem_int(a); a = null;
-                Module1._free_mem_int(ipiv); ipiv = null;
+                NativeMath._free_mem_int(a); a = null;
+                NativeMath._free_mem_int(ipiv); ipiv = null;
             }
         }
 
@@ -64,11 +64,11 @@ namespace Zenvatra.MatrixLibrary
             mCols = A.mCols;
             mCells = A.mCells;
             np = Math.Min(mRows, mCols);
-            a = Module1._malloc_Complex((ulong)mCells);
-            Module1.cblas_zcopy(mCells, A.nativeData, 1, a, 1);
-            ipiv = Module1._malloc_int((ulong)np);
+            a = NativeMath._malloc_Complex((ulong)mCells);
+            NativeMath.cblas_zcopy(mCells, A.nativeData, 1, a, 1);
+            ipiv = NativeMath._malloc_int((ulong)np);
             int m = mRows, n = mCols, lda = Math.Max(1, mRows), info;
-            Module1.zgetrf_(&m, &n, a, &lda, ipiv, &info);
+            NativeMath.zgetrf_(&m, &n, a, &lda, ipiv, &info);
             inf = info;
         }
 
@@ -91,7 +91,7 @@ namespace Zenvatra.MatrixLibrary
             CMatrix x = new CMatrix(B);
             byte trans = (byte)'N';
             int n = mRows, nrhs = B.mCols, lda = Math.Max(1, n), info;
-            Module1.zgetrs_(&trans, &n, &nrhs, a, &lda, ipiv, x.nativeData, &lda, &info, (UIntPtr)1);
+            NativeMath.zgetrs_(&trans, &n, &nrhs, a, &lda, ipiv, x.nativeData, &lda, &info, (UIntPtr)1);
             return x;
         }
 
@@ -101,7 +101,7 @@ namespace Zenvatra.MatrixLibrary
             CMatrix x = new CMatrix(a, mRows, mCols);
             int n = mRows, lda = Math.Max(1, n), lwork = Math.Max(1, 64 * n), info;
             fixed (_NML_Complex* work = new _NML_Complex[lwork])
-                Module1.zgetri_(&n, x.nativeData, &lda, ipiv, work, &lwork, &info);
+                NativeMath.zgetri_(&n, x.nativeData, &lda, ipiv, work, &lwork, &info);
             return x;
         }
 

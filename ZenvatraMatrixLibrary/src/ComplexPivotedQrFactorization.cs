@@ -28,9 +28,9 @@ namespace Zenvatra.MatrixLibrary
             // Guard keeps each native buffer from being freed more than once.
             if (!_disposed)
             {
-                Module1._free_mem_int(a); a = null;
-                Module1._free_mem_int(tau); tau = null;
-                Module1._free_mem_int(jpvt); jpvt = null;
+                NativeMath._free_mem_int(a); a = null;
+                NativeMath._free_mem_int(tau); tau = null;
+                NativeMath._free_mem_int(jpvt); jpvt = null;
             }
         }
 
@@ -52,18 +52,18 @@ namespace Zenvatra.MatrixLibrary
             mRows = A.mRows;
             mCols = A.mCols;
             mCells = A.mCells;
-            a = Module1._malloc_Complex((ulong)mCells);
-            Module1.cblas_zcopy(mCells, A.nativeData, 1, a, 1);
-            tau = Module1._malloc_Complex((ulong)Math.Min(mRows, mCols));
-            jpvt = Module1._malloc_int((ulong)mCols);
+            a = NativeMath._malloc_Complex((ulong)mCells);
+            NativeMath.cblas_zcopy(mCells, A.nativeData, 1, a, 1);
+            tau = NativeMath._malloc_Complex((ulong)Math.Min(mRows, mCols));
+            jpvt = NativeMath._malloc_int((ulong)mCols);
             int m = mRows, n = mCols, lda = Math.Max(1, m), lwork = -1, info;
             _NML_Complex size;
             fixed (double* rwork = new double[2 * mCols + 1])
             {
-                Module1.zgeqp3_(&m, &n, a, &lda, jpvt, tau, &size, &lwork, rwork, &info);
+                NativeMath.zgeqp3_(&m, &n, a, &lda, jpvt, tau, &size, &lwork, rwork, &info);
                 lwork = Math.Max(1, (int)size.re);
                 fixed (_NML_Complex* work = new _NML_Complex[lwork])
-                    Module1.zgeqp3_(&m, &n, a, &lda, jpvt, tau, work, &lwork, rwork, &info);
+                    NativeMath.zgeqp3_(&m, &n, a, &lda, jpvt, tau, work, &lwork, rwork, &info);
             }
         }
 
@@ -78,9 +78,9 @@ namespace Zenvatra.MatrixLibrary
             int nrhs = B.mCols, lda = Math.Max(1, mRows);
             using (CMatrix c = new CMatrix(B))
             {
-                Module1.ApplyQ('C', mRows, nrhs, mCols, a, lda, tau, c.nativeData);
+                NativeMath.ApplyQ('C', mRows, nrhs, mCols, a, lda, tau, c.nativeData);
                 _NML_Complex one = System.Numerics.Complex.One;
-                Module1.cblas_ztrsm(Module1.ColMajor, Module1.Left, Module1.Upper, Module1.NoTrans, Module1.NonUnit,
+                NativeMath.cblas_ztrsm(NativeMath.ColMajor, NativeMath.Left, NativeMath.Upper, NativeMath.NoTrans, NativeMath.NonUnit,
                     mCols, nrhs, &one, a, lda, c.nativeData, lda);
                 CMatrix x = new CMatrix(mCols, nrhs);
                 for (int j = 0; j < nrhs; j++)

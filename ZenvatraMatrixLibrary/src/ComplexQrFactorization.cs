@@ -35,17 +35,17 @@ namespace Zenvatra.MatrixLibrary
             mRows = A.mRows;
             mCols = A.mCols;
             mCells = A.mCells;
-            a = Module1._malloc_Complex((ulong)mCells);
+            a = NativeMath._malloc_Complex((ulong)mCells);
             for (int j = 0; j < mCols; j++)
                 for (int i = 0; i < mRows; i++)
                     a[j + i * mCols] = Complex.Conjugate(A.nativeData[i + j * mRows]);
-            tau = Module1._malloc_Complex((ulong)Math.Min(mRows, mCols));
+            tau = NativeMath._malloc_Complex((ulong)Math.Min(mRows, mCols));
             int m = mCols, n = mRows, lda = Math.Max(1, m), lwork = -1, info;
             _NML_Complex size;
-            Module1.zgeqrf_(&m, &n, a, &lda, tau, &size, &lwork, &info);
+            NativeMath.zgeqrf_(&m, &n, a, &lda, tau, &size, &lwork, &info);
             lwork = Math.Max(1, (int)size.re);
             fixed (_NML_Complex* work = new _NML_Complex[lwork])
-                Module1.zgeqrf_(&m, &n, a, &lda, tau, work, &lwork, &info);
+                NativeMath.zgeqrf_(&m, &n, a, &lda, tau, work, &lwork, &info);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Zenvatra.MatrixLibrary
                     y[i] = (Complex.Abs(pivot) > tiny) ? sum / pivot : Complex.Zero;
                 }
             }
-            Module1.ApplyQ('N', mCols, nrhs, k, a, Math.Max(1, mCols), tau, x.nativeData);
+            NativeMath.ApplyQ('N', mCols, nrhs, k, a, Math.Max(1, mCols), tau, x.nativeData);
             return x;
         }
 
@@ -92,8 +92,8 @@ namespace Zenvatra.MatrixLibrary
             {
                 // Pointers are nulled right after freeing so no dangling address stays in the
                 // object.
-                Module1._free_mem_int(a); a = null;
-                Module1._free_mem_int(tau); tau = null;
+                NativeMath._free_mem_int(a); a = null;
+                NativeMath._free_mem_int(tau); tau = null;
             }
         }
 

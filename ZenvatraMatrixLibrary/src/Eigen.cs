@@ -34,17 +34,17 @@ namespace Zenvatra.MatrixLibrary
 		{
 			if (!_disposed)
 			{
-				Module1._free_mem_int(matrixData);
+				NativeMath._free_mem_int(matrixData);
 				matrixData = null;
-				Module1._free_mem_int(wr);
+				NativeMath._free_mem_int(wr);
 				wr = null;
-				Module1._free_mem_int(wi);
+				NativeMath._free_mem_int(wi);
 				wi = null;
-				Module1._free_mem_int(vl);
+				NativeMath._free_mem_int(vl);
 				vl = null;
-				Module1._free_mem_int(vr);
+				NativeMath._free_mem_int(vr);
 				vr = null;
-				Module1._free_mem_int(scale);
+				NativeMath._free_mem_int(scale);
 				scale = null;
 			}
 		}

@@ -36,9 +36,9 @@ namespace Zenvatra.MatrixLibrary
 			// they are released.
 			if (!this._disposed)
 			{
-				Module1._free_mem_int(this.a);
+				NativeMath._free_mem_int(this.a);
 				this.a = null;
-				Module1._free_mem_int(this.tau);
+				NativeMath._free_mem_int(this.tau);
 				this.tau = null;
 			}
 		}

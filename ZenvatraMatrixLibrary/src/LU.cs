@@ -40,9 +40,9 @@ namespace Zenvatra.MatrixLibrary
 			// Without this guard, a second dispose would free a and ipiv again.
 			if (!this._disposed)
 			{
-				Module1._free_mem_int(this.a);
+				NativeMath._free_mem_int(this.a);
 				this.a = null;
-				Module1._free_mem_int(this.ipiv);
+				NativeMath._free_mem_int(this.ipiv);
 				this.ipiv = null;
 			}
 		}

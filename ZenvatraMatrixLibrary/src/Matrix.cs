@@ -29,7 +29,7 @@ namespace Zenvatra.MatrixLibrary
             }
             this.mRows = rows;
             this.mCols = cols;
-            this.a = Module1._malloc_double((ulong)((long)rows * cols));
+            this.a = NativeMath._malloc_double((ulong)((long)rows * cols));
         }
 
         /// <summary>
@@ -40,8 +40,8 @@ namespace Zenvatra.MatrixLibrary
         {
             this.mRows = rows;
             this.mCols = cols;
-            this.a = Module1._malloc_double((ulong)((long)rows * cols));
-            Module1.cblas_dcopy(rows * cols, data, 1, this.a, 1);
+            this.a = NativeMath._malloc_double((ulong)((long)rows * cols));
+            NativeMath.cblas_dcopy(rows * cols, data, 1, this.a, 1);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Zenvatra.MatrixLibrary
         public unsafe CMatrix ToCMatrix()
         {
             CMatrix z = new CMatrix(this.mRows, this.mCols);
-            Module1.cblas_dcopy(this.mRows * this.mCols, this.a, 1, (double*)z.nativeData, 2);
+            NativeMath.cblas_dcopy(this.mRows * this.mCols, this.a, 1, (double*)z.nativeData, 2);
             return z;
         }
 
@@ -58,7 +58,7 @@ namespace Zenvatra.MatrixLibrary
         {
             if (!this._disposed)
             {
-                Module1._free_mem_int(this.a);
+                NativeMath._free_mem_int(this.a);
                 this.a = null;
             }
             if (disposing)

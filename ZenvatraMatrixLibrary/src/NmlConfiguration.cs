@@ -23,13 +23,13 @@ namespace Zenvatra.MatrixLibrary
 
         void disposeInstance1()
         {
-            Module1.MKL_FreeBuffers();
+            NativeMath.MKL_FreeBuffers();
         }
 
         private void disposeInstance2()
         {
             _nml = null;
-            Module1.MKL_FreeBuffers();
+            NativeMath.MKL_FreeBuffers();
         }
 
         private int MaxSizeEx
@@ -87,23 +87,23 @@ namespace Zenvatra.MatrixLibrary
 
         public static void FreeBuffers()
         {
-            Module1.MKL_FreeBuffers();
+            NativeMath.MKL_FreeBuffers();
         }
 
         public static int GetMaxThreads()
         {
-            return Module1.MKL_Get_Max_Threads();
+            return NativeMath.MKL_Get_Max_Threads();
         }
         public static void SetNumThreads(int threads)
         {
-            Module1.MKL_Set_Num_Threads(threads);
+            NativeMath.MKL_Set_Num_Threads(threads);
         }
 
         public static bool DynamicThreads
         {
-            get { return Module1.MKL_Get_Dynamic() == 1; }
+            get { return NativeMath.MKL_Get_Dynamic() == 1; }
             // The native setting takes an integer flag, so true maps to 1 and false to 0.
-            set { Module1.MKL_Set_Dynamic((value) ? (1) : (0)); }
+            set { NativeMath.MKL_Set_Dynamic((value) ? (1) : (0)); }
         }
 
         public static long TotalMemory

@@ -35,11 +35,11 @@ namespace Zenvatra.MatrixLibrary
 			// sets.
 			if (!this._disposed)
 			{
-				Module1._free_mem_int(this.a);
+				NativeMath._free_mem_int(this.a);
 				this.a = null;
-				Module1._free_mem_int(this.tau);
+				NativeMath._free_mem_int(this.tau);
 				this.tau = null;
-				Module1._free_mem_int(this.jpvt);
+				NativeMath._free_mem_int(this.jpvt);
 				this.jpvt = null;
 			}
 		}

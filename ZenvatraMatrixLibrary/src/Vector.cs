@@ -49,7 +49,7 @@ namespace Zenvatra.MatrixLibrary
             {
                 throw new InvalidSizeException();
             }
-            RuntimeInformation = Module1._malloc_double((ulong)num);
+            RuntimeInformation = NativeMath._malloc_double((ulong)num);
             this.Data = RuntimeInformation;
             IntPtr intPtr = new IntPtr((void*)this.Data);
             Marshal.Copy(array, 0, intPtr, this.mCells);
@@ -73,9 +73,9 @@ namespace Zenvatra.MatrixLibrary
         {
             double* RuntimeInformation;
             this.mCells = size;
-            RuntimeInformation = Module1._malloc_double((ulong)size);
+            RuntimeInformation = NativeMath._malloc_double((ulong)size);
             this.Data = RuntimeInformation;
-            Module1.cblas_dcopy(this.mCells, newa, step, this.Data, 1);
+            NativeMath.cblas_dcopy(this.mCells, newa, step, this.Data, 1);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Zenvatra.MatrixLibrary
         {
             if (!this._disposed)
             {
-                Module1._free_mem_int(this.Data);
+                NativeMath._free_mem_int(this.Data);
                 this.Data = null;
             }
             this._disposed = true;
@@ -99,7 +99,7 @@ namespace Zenvatra.MatrixLibrary
         {
             if (!this._disposed)
             {
-                Module1._free_mem_int(this.Data);
+                NativeMath._free_mem_int(this.Data);
                 this.Data = null;
             }
         }
@@ -244,12 +244,12 @@ namespace Zenvatra.MatrixLibrary
 
         public unsafe double Norm()
         {
-            return Module1.cblas_dnrm2(this.mCells, this.Data, 1);
+            return NativeMath.cblas_dnrm2(this.mCells, this.Data, 1);
         }
 
         public unsafe double AbsSum()
         {
-            return Module1.cblas_dasum(this.mCells, this.Data, 1);
+            return NativeMath.cblas_dasum(this.mCells, this.Data, 1);
         }
 
         public unsafe double[] ToArray()
@@ -336,7 +336,7 @@ namespace Zenvatra.MatrixLibrary
                 throw new InvalidSizeException();
             }
             this.mCells = length;
-            this.Data = Module1._malloc_double((ulong)length);
+            this.Data = NativeMath._malloc_double((ulong)length);
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace Zenvatra.MatrixLibrary
         /// </summary>
         public unsafe Vector(Vector vector) : this(vector.mCells)
         {
-            Module1.cblas_dcopy(this.mCells, vector.Data, 1, this.Data, 1);
+            NativeMath.cblas_dcopy(this.mCells, vector.Data, 1, this.Data, 1);
         }
 
         /// <summary>
@@ -370,9 +370,9 @@ namespace Zenvatra.MatrixLibrary
             {
                 throw new InvalidSizeException();
             }
-            double* data = Module1._malloc_double((ulong)length);
-            Module1.cblas_dcopy(Math.Min(length, this.mCells), this.Data, 1, data, 1);
-            Module1._free_mem_int(this.Data);
+            double* data = NativeMath._malloc_double((ulong)length);
+            NativeMath.cblas_dcopy(Math.Min(length, this.mCells), this.Data, 1, data, 1);
+            NativeMath._free_mem_int(this.Data);
             this.Data = data;
             this.mCells = length;
         }
@@ -383,7 +383,7 @@ namespace Zenvatra.MatrixLibrary
         public static unsafe void Add(double alpha, Vector x, Vector y)
         {
             CheckSizes(x, y);
-            Module1.cblas_daxpy(x.mCells, alpha, x.Data, 1, y.Data, 1);
+            NativeMath.cblas_daxpy(x.mCells, alpha, x.Data, 1, y.Data, 1);
         }
 
         private static void CheckSizes(Vector x, Vector y)
@@ -492,7 +492,7 @@ namespace Zenvatra.MatrixLibrary
         public static unsafe double DotProduct(Vector x, Vector y)
         {
             CheckSizes(x, y);
-            return Module1.cblas_ddot(x.mCells, x.Data, 1, y.Data, 1);
+            return NativeMath.cblas_ddot(x.mCells, x.Data, 1, y.Data, 1);
         }
 
         /// <summary>

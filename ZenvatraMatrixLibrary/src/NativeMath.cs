@@ -30,7 +30,7 @@ namespace Zenvatra.MatrixLibrary
     /// argument is followed by its hidden length.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe partial class Module1
+    internal static unsafe partial class NativeMath
     {
         private const string Blas = "libopenblas.so.0";
 
