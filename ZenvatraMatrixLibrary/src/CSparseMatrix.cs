@@ -51,12 +51,12 @@ namespace Zenvatra.MatrixLibrary
 			return new CSparseMatrix(this);
 		}
 
-		public CSparseMatrix(int size, [MarshalAs(UnmanagedType.U1)] bool hermitian, int capacity, float growFactor)
+		public CSparseMatrix(int size, bool hermitian, int capacity, float growFactor)
 		{
 			Init(size, size, capacity, growFactor, hermitian);
 		}
 
-		public CSparseMatrix(int size, [MarshalAs(UnmanagedType.U1)] bool hermitian): this(size, hermitian, 100, 1.2f)
+		public CSparseMatrix(int size, bool hermitian): this(size, hermitian, 100, 1.2f)
 		{
 		}
 
@@ -92,7 +92,6 @@ namespace Zenvatra.MatrixLibrary
 
 		internal virtual bool IsSymmetricInt
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return false;
@@ -156,13 +155,11 @@ namespace Zenvatra.MatrixLibrary
 
 		public bool Hermitian
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return _hermitian;
 			}
 			// Setting this only changes the flag; the stored values are left as they are.
-			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
 				_hermitian = value;
@@ -248,13 +245,11 @@ namespace Zenvatra.MatrixLibrary
 		/// Equality means agreement within 1e-9, not the same reference. A null left operand throws
 		/// NullReferenceException.
 		/// </summary>
-		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool operator ==(CSparseMatrix A, CSparseMatrix B)
 		{
 			return A.IsEqual(B, 1e-09);
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool operator !=(CSparseMatrix A, CSparseMatrix B)
 		{
 			return !A.IsEqual(B, 1e-09);
@@ -309,7 +304,6 @@ namespace Zenvatra.MatrixLibrary
 			return CSparseMatrix.Multiply(A, b);
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public bool IsEqual(CSparseMatrix matrix)
 		{
 			return this.IsEqual(matrix, 1e-09);
@@ -320,7 +314,6 @@ namespace Zenvatra.MatrixLibrary
 		/// still counts as equal if its magnitude is at most tol. For example, a stored 1e-12
 		/// matches an absent entry. Rows and Cols are not compared.
 		/// </summary>
-		[return: MarshalAs(UnmanagedType.U1)]
 		public bool IsEqual(CSparseMatrix matrix, double tolerance)
 		{
 			// A negative tolerance is treated as its absolute value.
@@ -407,7 +400,6 @@ namespace Zenvatra.MatrixLibrary
 			return true;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool Equals(object obj)
 		{
 			// Returns false for null or for any object that is not a CSparseMatrix; otherwise it
@@ -885,7 +877,7 @@ namespace Zenvatra.MatrixLibrary
 		/// Drops the stored entries whose magnitude is at most tolerance; with shrink set the
 		/// capacity then fits the entries that are left.
 		/// </summary>
-		public unsafe void RemoveZeros(double tolerance, [MarshalAs(UnmanagedType.U1)] bool shrink)
+		public unsafe void RemoveZeros(double tolerance, bool shrink)
 		{
 			int kept = 0, start = 0;
 			for (int row = 0; row < mRows; row++)
@@ -932,7 +924,7 @@ namespace Zenvatra.MatrixLibrary
 		}
 
 		[HandleProcessCorruptedStateExceptions()]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			// Only an explicit Dispose sets _disposed, so later Dispose calls do not free the
 			// buffers again.

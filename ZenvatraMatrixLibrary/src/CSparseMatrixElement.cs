@@ -29,7 +29,7 @@ namespace Zenvatra.MatrixLibrary
 			}
 		}
 
-		public System.Numerics.Complex Value
+		public Complex Value
 		{
 			get
 			{
@@ -50,32 +50,28 @@ namespace Zenvatra.MatrixLibrary
 		/// </summary>
 		public static int CompareOrder(CSparseMatrixElement A, CSparseMatrixElement B)
 		{
-			int row = A._row;
-			int num = B._row;
-			int col = B._col;
-			int num1 = A._col;
-			int num2;
+			int order;
 			// A matching row and column gives 0, so duplicate positions end up adjacent after
 			// sorting but their relative order is not kept.
-			if (row == num)
+			if (A._row == B._row)
 			{
-				if (num1 == col)
+				if (A._col == B._col)
 				{
 					return 0;
 				}
-				num2 = 1;
-				if (num1 <= col)
+				order = 1;
+				if (A._col <= B._col)
 				{
-					num2 = -num2;
+					order = -order;
 				}
-				return num2;
+				return order;
 			}
-			num2 = 1;
-			if (row <= num)
+			order = 1;
+			if (A._row <= B._row)
 			{
-				num2 = -num2;
+				order = -order;
 			}
-			return num2;
+			return order;
 		}
 	}
 }

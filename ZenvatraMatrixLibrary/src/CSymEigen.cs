@@ -47,20 +47,17 @@ namespace Zenvatra.MatrixLibrary
 		{
 			get
 			{
-				_NML_Complex* data = eigenvectorData;
 				// Returns null once the eigenvector buffer is null, for example after Dispose.
-				if (data == null)
+				if (eigenvectorData == null)
 				{
 					return null;
 				}
-				int size = n;
-				return new CMatrix(data, size, size);
+				return new CMatrix(eigenvectorData, n, n);
 			}
 		}
 
 		public bool Succeeded
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				// Only inf == 0 counts as success; any other value is a failure.
@@ -77,7 +74,7 @@ namespace Zenvatra.MatrixLibrary
 		}
 
 		[HandleProcessCorruptedStateExceptions()]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

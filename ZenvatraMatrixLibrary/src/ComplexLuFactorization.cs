@@ -7,7 +7,7 @@ namespace Zenvatra.MatrixLibrary
 {
     /// <summary>
     /// Holds the factored matrix and pivot indices in native memory; both are released together by
-    /// Dispose1.
+    /// FreeNativeMemory.
     /// </summary>
     public class ComplexLuFactorization : IDisposable
     {
@@ -20,12 +20,12 @@ namespace Zenvatra.MatrixLibrary
         int inf;
 
         bool _disposed = false;
-        void close()
+        void DisposeNativeMemory()
         {
-            Dispose1();
+            FreeNativeMemory();
             _disposed = true;
         }
-        unsafe void Dispose1()
+        unsafe void FreeNativeMemory()
         {
             // Skipped once disposed, so repeated Dispose calls never free the same pointer twice.
             if (!_disposed)
@@ -123,18 +123,18 @@ namespace Zenvatra.MatrixLibrary
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
-            if (b)
+            if (disposing)
             {
-                Dispose1();
+                FreeNativeMemory();
                 _disposed = true;
             }
             else
             {
                 // Finalizer frees native memory without setting the flag; no later call can reach
                 // this object.
-                Dispose1();
+                FreeNativeMemory();
             }
         }
 

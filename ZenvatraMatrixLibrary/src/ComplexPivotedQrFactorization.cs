@@ -6,7 +6,7 @@ namespace Zenvatra.MatrixLibrary
 {
     /// <summary>
     /// Owns three native buffers, matrix, reflector scalars and column pivots, all released by
-    /// Dispose1.
+    /// FreeNativeMemory.
     /// </summary>
     public class ComplexPivotedQrFactorization : IDisposable
     {
@@ -18,12 +18,12 @@ namespace Zenvatra.MatrixLibrary
         unsafe int* jpvt;
 
         bool _disposed = false;
-        void close()
+        void DisposeNativeMemory()
         {
-            Dispose1();
+            FreeNativeMemory();
             _disposed = true;
         }
-        unsafe void Dispose1()
+        unsafe void FreeNativeMemory()
         {
             // Guard keeps each native buffer from being freed more than once.
             if (!_disposed)
@@ -91,16 +91,17 @@ namespace Zenvatra.MatrixLibrary
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
-            // close frees the buffers and sets the flag, making later Dispose calls do nothing.
-            if (b)
-                close();
+            // DisposeNativeMemory frees the buffers and sets the flag, making later Dispose calls do
+            // nothing.
+            if (disposing)
+                DisposeNativeMemory();
             else
             {
                 // Finalizer path frees only; the flag is irrelevant once the object is being
                 // collected.
-                Dispose1();
+                FreeNativeMemory();
             }
         }
 

@@ -7,7 +7,7 @@ namespace Zenvatra.MatrixLibrary
 {
     /// <summary>
     /// Owns two native buffers, the factored matrix and the reflector scalars, freed once through
-    /// Dispose1.
+    /// FreeNativeMemory.
     /// </summary>
     public class ComplexQrFactorization : IDisposable
     {
@@ -80,12 +80,12 @@ namespace Zenvatra.MatrixLibrary
         }
 
         bool _disposed = false;
-        void close()
+        void DisposeNativeMemory()
         {
-            Dispose1();
+            FreeNativeMemory();
             _disposed = true;
         }
-        unsafe void Dispose1()
+        unsafe void FreeNativeMemory()
         {
             // Guard makes a second Dispose a no-op, so the native buffers are never freed twice.
             if (!_disposed)
@@ -98,18 +98,18 @@ namespace Zenvatra.MatrixLibrary
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
-            if (b)
+            if (disposing)
             {
-                Dispose1();
+                FreeNativeMemory();
                 _disposed = true;
             }
             else
             {
                 // Finalizer path frees memory but leaves the flag unset, since the object is
                 // unreachable anyway.
-                Dispose1();
+                FreeNativeMemory();
             }
         }
 

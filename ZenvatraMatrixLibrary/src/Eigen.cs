@@ -51,7 +51,6 @@ namespace Zenvatra.MatrixLibrary
 
 		public bool Succeeded
 		{
-			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				// Only inf == 0 counts as success; any other value is a failure.
@@ -68,7 +67,7 @@ namespace Zenvatra.MatrixLibrary
 		}
 
 		[HandleProcessCorruptedStateExceptions()]
-		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			// Only an explicit Dispose sets _disposed, so later calls skip freeing.
 			if (disposing)

@@ -23,14 +23,14 @@ namespace Zenvatra.MatrixLibrary
 
 		private bool _disposed;
 
-		private void ih()
+		private void DisposeNativeMemory()
 		{
-			this.ii();
+			this.FreeNativeMemory();
 			// Set after the free so that a repeated Dispose skips the free.
 			this._disposed = true;
 		}
 
-		private unsafe void ii()
+		private unsafe void FreeNativeMemory()
 		{
 			// The guard stops a second free of a and tau, whose pointers are also cleared after
 			// they are released.
@@ -60,16 +60,16 @@ namespace Zenvatra.MatrixLibrary
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (b)
+			if (disposing)
 			{
-				this.ii();
+				this.FreeNativeMemory();
 				this._disposed = true;
 			}
 			else
 			{
-				this.ii();
+				this.FreeNativeMemory();
 			}
 		}
 

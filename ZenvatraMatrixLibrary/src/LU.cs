@@ -19,23 +19,23 @@ namespace Zenvatra.MatrixLibrary
 
 		private int mCells;
 
+		private int np;
+
 		/// <summary>
 		/// Holds the info code from the factorization; IsSingular reports any nonzero value as
 		/// singular.
 		/// </summary>
-		private int np;
-
 		private int inf;
 
 		private bool _disposed;
 
-		private void ij()
+		private void DisposeNativeMemory()
 		{
-			this.ik();
+			this.FreeNativeMemory();
 			this._disposed = true;
 		}
 
-		private unsafe void ik()
+		private unsafe void FreeNativeMemory()
 		{
 			// Without this guard, a second dispose would free a and ipiv again.
 			if (!this._disposed)
@@ -65,34 +65,24 @@ namespace Zenvatra.MatrixLibrary
 
 		public bool IsSingular
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool flag;
 				// Any nonzero info code, positive or negative, is reported as singular.
-				if (this.inf == 0)
-				{
-					flag = false;
-				}
-				else
-				{
-					flag = true;
-				}
-				return flag;
+				return this.inf != 0;
 			}
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (b)
+			if (disposing)
 			{
-				this.ik();
+				this.FreeNativeMemory();
 				this._disposed = true;
 			}
 			else
 			{
-				this.ik();
+				this.FreeNativeMemory();
 			}
 		}
 

@@ -23,16 +23,16 @@ namespace Zenvatra.MatrixLibrary
 
 		private bool _disposed;
 
-		private void il()
+		private void DisposeNativeMemory()
 		{
-			this.im();
+			this.FreeNativeMemory();
 			this._disposed = true;
 		}
 
-		private unsafe void im()
+		private unsafe void FreeNativeMemory()
 		{
-			// Freeing each buffer only once depends on this guard together with the flag that il
-			// sets.
+			// Freeing each buffer only once depends on this guard together with the flag that
+			// DisposeNativeMemory sets.
 			if (!this._disposed)
 			{
 				NativeMath._free_mem_int(this.a);
@@ -61,15 +61,15 @@ namespace Zenvatra.MatrixLibrary
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (b)
+			if (disposing)
 			{
-				this.il();
+				this.DisposeNativeMemory();
 			}
 			else
 			{
-				this.im();
+				this.FreeNativeMemory();
 			}
 		}
 

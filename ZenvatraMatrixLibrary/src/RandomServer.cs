@@ -38,7 +38,7 @@ namespace Zenvatra.MatrixLibrary
             return (seed == 0) ? GetRandom() : new Random(seed);
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool a)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

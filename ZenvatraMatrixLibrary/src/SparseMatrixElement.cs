@@ -48,32 +48,28 @@ namespace Zenvatra.MatrixLibrary
 		/// </summary>
 		public static int CompareOrder(SparseMatrixElement A, SparseMatrixElement B)
 		{
-			int row = A._row;
-			int num = B._row;
-			int col = B._col;
-			int num1 = A._col;
-			int num2;
+			int order;
 			// Entries with the same row and column compare as equal, so a sort leaves duplicates
 			// next to each other in no fixed order.
-			if (row == num)
+			if (A._row == B._row)
 			{
-				if (num1 == col)
+				if (A._col == B._col)
 				{
 					return 0;
 				}
-				num2 = 1;
-				if (num1 <= col)
+				order = 1;
+				if (A._col <= B._col)
 				{
-					num2 = -num2;
+					order = -order;
 				}
-				return num2;
+				return order;
 			}
-			num2 = 1;
-			if (row <= num)
+			order = 1;
+			if (A._row <= B._row)
 			{
-				num2 = -num2;
+				order = -order;
 			}
-			return num2;
+			return order;
 		}
 	}
 }

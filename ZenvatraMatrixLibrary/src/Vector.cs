@@ -40,7 +40,6 @@ namespace Zenvatra.MatrixLibrary
         /// </summary>
         public unsafe Vector(double[] array)
         {
-            double* RuntimeInformation;
             this.mCells = array.Length;
             int num = this.mCells;
             // Size is checked before allocating so an oversized request throws instead of reaching
@@ -49,10 +48,8 @@ namespace Zenvatra.MatrixLibrary
             {
                 throw new InvalidSizeException();
             }
-            RuntimeInformation = NativeMath._malloc_double((ulong)num);
-            this.Data = RuntimeInformation;
-            IntPtr intPtr = new IntPtr((void*)this.Data);
-            Marshal.Copy(array, 0, intPtr, this.mCells);
+            this.Data = NativeMath._malloc_double((ulong)num);
+            Marshal.Copy(array, 0, new IntPtr(this.Data), this.mCells);
         }
 
         /// <summary>
@@ -71,10 +68,8 @@ namespace Zenvatra.MatrixLibrary
         /// </summary>
         internal unsafe Vector(double* newa, int size, int step)
         {
-            double* RuntimeInformation;
             this.mCells = size;
-            RuntimeInformation = NativeMath._malloc_double((ulong)size);
-            this.Data = RuntimeInformation;
+            this.Data = NativeMath._malloc_double((ulong)size);
             NativeMath.cblas_dcopy(this.mCells, newa, step, this.Data, 1);
         }
 
@@ -82,7 +77,7 @@ namespace Zenvatra.MatrixLibrary
         /// Disposal path: frees the buffer once and marks the vector disposed so a second call does
         /// nothing.
         /// </summary>
-        private unsafe void hy()
+        private unsafe void DisposeNativeMemory()
         {
             if (!this._disposed)
             {
@@ -95,7 +90,7 @@ namespace Zenvatra.MatrixLibrary
         /// <summary>
         /// Finalizer path: frees the buffer but leaves the disposed flag unset.
         /// </summary>
-        private unsafe void hz()
+        private unsafe void FreeNativeMemory()
         {
             if (!this._disposed)
             {
@@ -112,8 +107,7 @@ namespace Zenvatra.MatrixLibrary
         {
             get
             {
-                IntPtr RuntimeInformation = new IntPtr((void*)this.Data);
-                return RuntimeInformation;
+                return new IntPtr(this.Data);
             }
         }
 
@@ -137,9 +131,9 @@ namespace Zenvatra.MatrixLibrary
         public static Vector operator +(Vector x, Vector y)
         {
             // The result starts as a copy of y so that neither operand is modified.
-            Vector RuntimeInformation = new Vector(y);
-            Vector.Add(1, x, RuntimeInformation);
-            return RuntimeInformation;
+            Vector result = new Vector(y);
+            Vector.Add(1, x, result);
+            return result;
         }
 
         public static implicit operator Vector(double[] array)
@@ -157,11 +151,9 @@ namespace Zenvatra.MatrixLibrary
         /// </summary>
         public static unsafe implicit operator Matrix(Vector vector)
         {
-            Matrix RuntimeInformation = new Matrix(vector.Data, vector.mCells, 1);
-            return RuntimeInformation;
+            return new Matrix(vector.Data, vector.mCells, 1);
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static bool operator !=(Vector x, Vector y)
         {
             return !(x == y);
@@ -174,9 +166,9 @@ namespace Zenvatra.MatrixLibrary
 
         public static Vector Add(Vector x, Vector y)
         {
-            Vector RuntimeInformation = new Vector(y);
-            Vector.Add(1, x, RuntimeInformation);
-            return RuntimeInformation;
+            Vector result = new Vector(y);
+            Vector.Add(1, x, result);
+            return result;
         }
 
         public static Vector Subtract(double alpha, Vector x)
@@ -219,22 +211,12 @@ namespace Zenvatra.MatrixLibrary
             return x / y;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public override bool Equals(object obj)
         {
-            bool RuntimeInformation;
             Vector vector = obj as Vector;
             // Returns false for null or for a non-Vector argument; anything else is decided by the
             // == operator.
-            if (vector != null && this == vector)
-            {
-                RuntimeInformation = true;
-            }
-            else
-            {
-                RuntimeInformation = false;
-            }
-            return RuntimeInformation;
+            return vector != null && this == vector;
         }
 
         public double DotProduct(Vector vector)
@@ -254,55 +236,37 @@ namespace Zenvatra.MatrixLibrary
 
         public unsafe double[] ToArray()
         {
-            double[] RuntimeInformation = new double[this.mCells];
-            IntPtr intPtr = new IntPtr((void*)this.Data);
-            Marshal.Copy(intPtr, RuntimeInformation, 0, this.mCells);
-            return RuntimeInformation;
+            double[] result = new double[this.mCells];
+            Marshal.Copy(new IntPtr(this.Data), result, 0, this.mCells);
+            return result;
         }
 
         public unsafe Matrix ToMatrix()
         {
-            Matrix RuntimeInformation = new Matrix(this.Data, this.mCells, 1);
-            return RuntimeInformation;
+            return new Matrix(this.Data, this.mCells, 1);
         }
 
         public virtual unsafe Vector Clone()
         {
             // Uses the strided copy constructor with step 1, so the clone gets its own buffer.
-            Vector RuntimeInformation = new Vector(this.Data, this.mCells, 1);
-            return RuntimeInformation;
+            return new Vector(this.Data, this.mCells, 1);
         }
 
         public override string ToString()
         {
-            string empty;
-            empty = "\n";
-            string str = " |";
-            string str1 = "| ";
-            string empty1 = " ";
-            string str2 = "F3";
             // Default format is three decimals in the current culture, with each vector wrapped in
             // "| " and " |".
-            return this.ToString(CultureInfo.CurrentCulture, str2, empty1, str1, str, empty);
+            return this.ToString(CultureInfo.CurrentCulture, "F3", " ", "| ", " |", "\n");
         }
 
         public string ToString(string format)
         {
-            string empty;
-            string newLine = "\n";
-            string str = " |";
-            string str1 = "| ";
-            empty = " ";
-            return this.ToString(CultureInfo.CurrentCulture, format, empty, str1, str, newLine);
+            return this.ToString(CultureInfo.CurrentCulture, format, " ", "| ", " |", "\n");
         }
 
         public string ToString(string format, string separator)
         {
-            string empty;
-            string newLine = "\n";
-            string str = " |";
-            empty = "| ";
-            return this.ToString(CultureInfo.CurrentCulture, format, separator, empty, str, newLine);
+            return this.ToString(CultureInfo.CurrentCulture, format, separator, "| ", " |", "\n");
         }
 
         public string ToString(string format, string separator, string leftBorder, string rightBorder, string endVector)
@@ -463,7 +427,6 @@ namespace Zenvatra.MatrixLibrary
         /// <summary>
         /// Equal when both are null, or both have the same length and the same values.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool operator ==(Vector x, Vector y)
         {
             if (ReferenceEquals(x, y))
@@ -534,15 +497,15 @@ namespace Zenvatra.MatrixLibrary
         /// be caught here.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose(bool disposing)
         {
-            if (b)
+            if (disposing)
             {
-                this.hy();
+                this.DisposeNativeMemory();
             }
             else
             {
-                this.hz();
+                this.FreeNativeMemory();
             }
         }
 
