@@ -496,8 +496,7 @@ public partial class CMatrix :  ICloneable, ISerializable, IDisposable
       {
           // Exposes the raw native address. It is only valid until Dispose, and after Dispose it
           // is zero.
-          IntPtr p = new IntPtr(nativeData);
-          return p;
+          return new IntPtr(nativeData);
       }
   }
 
@@ -1558,8 +1557,7 @@ public partial class CVector : ICloneable, ISerializable, IDisposable
         get
         {
             // The address is only valid until Dispose; after Dispose it is zero.
-            IntPtr p = new IntPtr(nativeData);
-            return p;
+            return new IntPtr(nativeData);
         }
     }
 

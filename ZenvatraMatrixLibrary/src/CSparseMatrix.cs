@@ -176,7 +176,7 @@ namespace Zenvatra.MatrixLibrary
 
 		public static CSparseMatrix operator +(CSparseMatrix A, CSparseMatrix B)
 		{
-			return CSparseMatrix.Add(A, System.Numerics.Complex.One, TransposeMode.NotTransposed, B);
+			return CSparseMatrix.Add(A, Complex.One, TransposeMode.NotTransposed, B);
 		}
 
 		/// <summary>
@@ -184,8 +184,7 @@ namespace Zenvatra.MatrixLibrary
 		/// </summary>
 		public static CSparseMatrix operator -(CSparseMatrix A)
 		{
-			System.Numerics.Complex b = -System.Numerics.Complex.One;
-			return CSparseMatrix.Multiply(A, b);
+			return CSparseMatrix.Multiply(A, -Complex.One);
 		}
 
 		/// <summary>
@@ -193,8 +192,7 @@ namespace Zenvatra.MatrixLibrary
 		/// </summary>
 		public static CSparseMatrix operator -(CSparseMatrix A, CSparseMatrix B)
 		{
-			System.Numerics.Complex b = -System.Numerics.Complex.One;
-			return CSparseMatrix.Add(A, b, TransposeMode.NotTransposed, B);
+			return CSparseMatrix.Add(A, -Complex.One, TransposeMode.NotTransposed, B);
 		}
 
 		public static CSparseMatrix operator *(CSparseMatrix A, CSparseMatrix B)
@@ -204,11 +202,9 @@ namespace Zenvatra.MatrixLibrary
 
 		public static CMatrix operator *(CSparseMatrix A, CMatrix B)
 		{
-			int rows = A.mRows;
-			int cols = B.mCols;
 			// The result has A.Rows rows and B.Cols columns.
-			CMatrix result = new CMatrix(rows, cols);
-			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, B, System.Numerics.Complex.Zero, result);
+			CMatrix result = new CMatrix(A.mRows, B.mCols);
+			CSparseMatrix.Multiply(Complex.One, TransposeMode.NotTransposed, A, B, Complex.Zero, result);
 			return result;
 		}
 
@@ -217,26 +213,24 @@ namespace Zenvatra.MatrixLibrary
 		/// </summary>
 		public static CVector operator *(CVector x, CSparseMatrix A)
 		{
-			int size = A.mCols;
-			CVector result = new CVector(size);
-			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.Transposed, A, x, System.Numerics.Complex.Zero, result);
+			CVector result = new CVector(A.mCols);
+			CSparseMatrix.Multiply(Complex.One, TransposeMode.Transposed, A, x, Complex.Zero, result);
 			return result;
 		}
 
 		public static CVector operator *(CSparseMatrix A, CVector x)
 		{
-			int size = A.mRows;
-			CVector result = new CVector(size);
-			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, x, System.Numerics.Complex.Zero, result);
+			CVector result = new CVector(A.mRows);
+			CSparseMatrix.Multiply(Complex.One, TransposeMode.NotTransposed, A, x, Complex.Zero, result);
 			return result;
 		}
 
-		public static CSparseMatrix operator *(System.Numerics.Complex scalar, CSparseMatrix A)
+		public static CSparseMatrix operator *(Complex scalar, CSparseMatrix A)
 		{
 			return CSparseMatrix.Multiply(A, scalar);
 		}
 
-		public static CSparseMatrix operator *(CSparseMatrix A, System.Numerics.Complex scalar)
+		public static CSparseMatrix operator *(CSparseMatrix A, Complex scalar)
 		{
 			return CSparseMatrix.Multiply(A, scalar);
 		}
@@ -257,39 +251,32 @@ namespace Zenvatra.MatrixLibrary
 
 		public static CSparseMatrix Add(CSparseMatrix A, CSparseMatrix B)
 		{
-			return CSparseMatrix.Add(A, System.Numerics.Complex.One, TransposeMode.NotTransposed, B);
+			return CSparseMatrix.Add(A, Complex.One, TransposeMode.NotTransposed, B);
 		}
 
 		public static CSparseMatrix Subtract(CSparseMatrix A, CSparseMatrix B)
 		{
-			System.Numerics.Complex b = -System.Numerics.Complex.One;
-			return CSparseMatrix.Add(A, b, TransposeMode.NotTransposed, B);
+			return CSparseMatrix.Add(A, -Complex.One, TransposeMode.NotTransposed, B);
 		}
 
 		public static CVector Multiply(CSparseMatrix A, CVector x)
 		{
-			int size = A.mRows;
-			CVector result = new CVector(size);
-			System.Numerics.Complex c = System.Numerics.Complex.Zero;
-			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, x, c, result);
+			CVector result = new CVector(A.mRows);
+			CSparseMatrix.Multiply(Complex.One, TransposeMode.NotTransposed, A, x, Complex.Zero, result);
 			return result;
 		}
 
 		public static CVector Multiply(CVector x, CSparseMatrix A)
 		{
-			int size = A.mCols;
-			CVector result = new CVector(size);
-			System.Numerics.Complex c = System.Numerics.Complex.Zero;
-			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.Transposed, A, x, c, result);
+			CVector result = new CVector(A.mCols);
+			CSparseMatrix.Multiply(Complex.One, TransposeMode.Transposed, A, x, Complex.Zero, result);
 			return result;
 		}
 
 		public static CMatrix Multiply(CSparseMatrix A, CMatrix B)
 		{
-			int rows = A.mRows;
-			int cols = B.mCols;
-			CMatrix result = new CMatrix(rows, cols);
-			CSparseMatrix.Multiply(System.Numerics.Complex.One, TransposeMode.NotTransposed, A, B, System.Numerics.Complex.Zero, result);
+			CMatrix result = new CMatrix(A.mRows, B.mCols);
+			CSparseMatrix.Multiply(Complex.One, TransposeMode.NotTransposed, A, B, Complex.Zero, result);
 			return result;
 		}
 
@@ -300,8 +287,7 @@ namespace Zenvatra.MatrixLibrary
 
 		public static CSparseMatrix Negate(CSparseMatrix A)
 		{
-			System.Numerics.Complex b = -System.Numerics.Complex.One;
-			return CSparseMatrix.Multiply(A, b);
+			return CSparseMatrix.Multiply(A, -Complex.One);
 		}
 
 		public bool IsEqual(CSparseMatrix matrix)
@@ -331,7 +317,7 @@ namespace Zenvatra.MatrixLibrary
 				// it must be near zero.
 				if (order == -1)
 				{
-					if (System.Numerics.Complex.Abs(thisElement.Value) > tol)
+					if (Complex.Abs(thisElement.Value) > tol)
 					{
 						return false;
 					}
@@ -343,8 +329,8 @@ namespace Zenvatra.MatrixLibrary
 				}
 				else if (order == 0)
 				{
-					System.Numerics.Complex otherValue = otherElement.Value;
-					if (System.Numerics.Complex.Abs(thisElement.Value - otherValue) > tol)
+					Complex otherValue = otherElement.Value;
+					if (Complex.Abs(thisElement.Value - otherValue) > tol)
 					{
 						return false;
 					}
@@ -361,7 +347,7 @@ namespace Zenvatra.MatrixLibrary
 				}
 				else if (order == 1)
 				{
-					if (System.Numerics.Complex.Abs(otherElement.Value) > tol)
+					if (Complex.Abs(otherElement.Value) > tol)
 					{
 						return false;
 					}
@@ -375,7 +361,7 @@ namespace Zenvatra.MatrixLibrary
 			// Whatever is left in either matrix once the other runs out must also be within tol.
 			while (hasThis)
 			{
-				if (System.Numerics.Complex.Abs(thisElement.Value) > tol)
+				if (Complex.Abs(thisElement.Value) > tol)
 				{
 					return false;
 				}
@@ -387,7 +373,7 @@ namespace Zenvatra.MatrixLibrary
 			}
 			while (hasOther)
 			{
-				if (System.Numerics.Complex.Abs(otherElement.Value) > tol)
+				if (Complex.Abs(otherElement.Value) > tol)
 				{
 					return false;
 				}
@@ -448,20 +434,20 @@ namespace Zenvatra.MatrixLibrary
 		{
 			// rightBorder also serves as endMatrix, so the last row closes the same way as the
 			// others.
-			string @rightBorder = " |\n", leftBorder = "| ", separator = " ", format = "F3";
-			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, rightBorder, @rightBorder);
+			string rightBorder = " |\n", leftBorder = "| ", separator = " ", format = "F3";
+			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, rightBorder, rightBorder);
 		}
 
 		public string ToString(string format)
 		{
-			string @rightBorder = " |\n", leftBorder = "| ", separator = " ";
-			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, @rightBorder, @rightBorder);
+			string rightBorder = " |\n", leftBorder = "| ", separator = " ";
+			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, rightBorder, rightBorder);
 		}
 
 		public string ToString(string format, string separator)
 		{
-			string @rightBorder = " |\n", leftBorder = "| ";
-			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, @rightBorder, @rightBorder);
+			string rightBorder = " |\n", leftBorder = "| ";
+			return ToString(CultureInfo.CurrentCulture, format, separator, leftBorder, rightBorder, rightBorder);
 		}
 
 		public string ToString(string format, string separator, string leftBorder, string rightBorder, string endMatrix)
@@ -472,8 +458,8 @@ namespace Zenvatra.MatrixLibrary
 		public string ToString(IFormatProvider provider, string format)
 		{
 			// Unlike the other overloads, rows here end with "|\n", with no space before the bar.
-			string @rightBorder = "|\n";
-			return ToString(provider, format, " ", "| ", @rightBorder, @rightBorder);
+			string rightBorder = "|\n";
+			return ToString(provider, format, " ", "| ", rightBorder, rightBorder);
 		}
 
 		public string ToString(IFormatProvider provider, string format, string separator, string leftBorder, string rightBorder, string endMatrix)
@@ -488,7 +474,7 @@ namespace Zenvatra.MatrixLibrary
 			{
 				for (int row = 0; row < mRows; row++)
 				{
-					System.Numerics.Complex tmp = this[row, col];
+					Complex tmp = this[row, col];
 					width = Math.Max(width, Math.Max((tmp.Real).ToString(format, provider).Length, (tmp.Imaginary).ToString(format, provider).Length));
 				}
 			}
