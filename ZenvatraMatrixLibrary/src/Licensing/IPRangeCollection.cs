@@ -52,32 +52,32 @@ namespace Zenvatra.MatrixLibrary.Licensing
 		#endregion
 		#region CollectionBase Members
 
-		public void Add2(IPRange range)
+		public void Add(IPRange range)
 		{
 			List.Add(range);
 		}
 
-		public void Insert2(int index, IPRange range)
+		public void Insert(int index, IPRange range)
 		{
 			List.Insert(index, range);
 		}
 
-		public void Remove2(IPRange range)
+		public void Remove(IPRange range)
 		{
 			List.Remove(range);
 		}
 
-		public void CopyTo2(IPRange[] array, int index)
+		public void CopyTo(IPRange[] array, int index)
 		{
 			List.CopyTo(array, index);
 		}
 
-		public int IndexOf2(IPRange range)
+		public int IndexOf(IPRange range)
 		{
 			return List.IndexOf(range);
 		}
 
-		public bool Contains2(IPRange range)	
+		public bool Contains(IPRange range)	
 		{
 			return List.Contains(range);
 		}

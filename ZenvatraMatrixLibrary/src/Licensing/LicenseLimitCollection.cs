@@ -69,32 +69,32 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
 		#region CollectionBase Members
 
-		public void Add4(LicenseLimit limit)
+		public void Add(LicenseLimit limit)
 		{
 			List.Add(limit);
 		}
 
-		public void Insert5(int index, LicenseLimit limit)
+		public void Insert(int index, LicenseLimit limit)
 		{
 			List.Insert(index, limit);
 		}
 
-		public void Remove5(LicenseLimit limit)
+		public void Remove(LicenseLimit limit)
 		{
 			List.Remove(limit);
 		}
 
-		public void CopyTo5(LicenseLimit[] array, int index)
+		public void CopyTo(LicenseLimit[] array, int index)
 		{
 			List.CopyTo(array, index);
 		}
 
-		public int IndexOf5(LicenseLimit limit)
+		public int IndexOf(LicenseLimit limit)
 		{
 			return List.IndexOf(limit);
 		}
 
-		public bool Contains4(LicenseLimit limit)
+		public bool Contains(LicenseLimit limit)
 		{
 			return List.Contains(limit);
 		}

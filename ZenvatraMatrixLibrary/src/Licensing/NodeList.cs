@@ -23,7 +23,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
             }
         }
 
-        public int Add5(Node node)
+        public int Add(Node node)
         {
             return f().Add(node);
         }
@@ -38,13 +38,13 @@ namespace Zenvatra.MatrixLibrary.Licensing
             }
             foreach (Node node in nodes)
             {
-                this.Add5(node);
+                this.Add(node);
             }
         }
 
         public void AddRange(NodeList nodes)
         {
-            // A null list is ignored the same way; otherwise nodes go through Add5 one at a time,
+            // A null list is ignored the same way; otherwise nodes go through Add one at a time,
             // keeping their order.
             if (nodes == null)
             {
@@ -52,31 +52,31 @@ namespace Zenvatra.MatrixLibrary.Licensing
             }
             foreach (Node node in nodes)
             {
-                this.Add5(node);
+                this.Add(node);
             }
         }
 
-        public void Insert6(int index, Node node)
+        public void Insert(int index, Node node)
         {
             f().Insert(index, node);
         }
 
-        public void Remove6(Node node)
+        public void Remove(Node node)
         {
             f().Remove(node);
         }
 
-        public void CopyTo6(Node[] array, int index)
+        public void CopyTo(Node[] array, int index)
         {
             f().CopyTo(array, index);
         }
 
-        public int IndexOf6(Node node)
+        public int IndexOf(Node node)
         {
             return f().IndexOf(node);
         }
 
-        public bool Contains5(Node node)
+        public bool Contains(Node node)
         {
             return f().Contains(node);
         }

@@ -73,28 +73,28 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
     // Insert a string into the collection at the specified index.
 
-    public void Insert4(int index, string item)
+    public void Insert(int index, string item)
     {
       f().Insert(index, item);
     }
 
     // Removes the specified string from the collection.
 
-    public void Remove4(string item)
+    public void Remove(string item)
     {
       f().Remove(item);
     }
 
     // Copies the elements of the collection to an Array, starting at a particular Array index.
 
-    public void CopyTo4(string[] array, int index)
+    public void CopyTo(string[] array, int index)
     {
       f().CopyTo(array, index);
     }
 
     // Returns the index of the specified string in the collection.
 
-    public int IndexOf4(string item)
+    public int IndexOf(string item)
     {
       int index = f().IndexOf(item);
       // An exact match is returned directly; with IgnoreCase set, a case-insensitive scan follows.
@@ -114,7 +114,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
     public bool Contains(string item)
     {
-      return IndexOf4(item) >= 0;
+      return IndexOf(item) >= 0;
     }
 
 

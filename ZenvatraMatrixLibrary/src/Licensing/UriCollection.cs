@@ -56,7 +56,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			base.OnValidate(e);
 		}
 
-		public int Add3(string uri)
+		public int Add(string uri)
 		{
 			return List.Add(uri);
 		}
@@ -66,7 +66,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			if (uris == null)
 				return;
 			foreach (string uri in uris)
-				Add3(uri);
+				Add(uri);
 		}
 
 		public void AddDelimited(string list)
@@ -80,7 +80,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			{
 				if (s.Trim().Length == 0)
 					continue;
-				this.Add3(s);
+				this.Add(s);
 			}
 		}
 
@@ -89,30 +89,30 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			if (uris == null)
 				return;
 			foreach (string uri in uris)
-				Add3(uri);
+				Add(uri);
 		}
 
-		public void Insert3(int index, string uri)
+		public void Insert(int index, string uri)
 		{
 			List.Insert(index, uri);
 		}
 
-		public void Remove3(string uri)
+		public void Remove(string uri)
 		{
 			List.Remove(uri);
 		}
 
-		public void CopyTo3(string[] array, int index)
+		public void CopyTo(string[] array, int index)
 		{
 			List.CopyTo(array, index);
 		}
 
-		public int IndexOf3(string uri)
+		public int IndexOf(string uri)
 		{
 			return List.IndexOf(uri);
 		}
 
-		public bool Contains3(string uri)
+		public bool Contains(string uri)
 		{
 			return List.Contains(uri);
 		}
@@ -155,7 +155,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
 				SchemaParser.ValidateUriSchema(trimmed, true);
 				if (trimmed.Length == 0)
 					continue;
-				c.Add3(trimmed);
+				c.Add(trimmed);
 			}
 
 			if (c.Count == 0)
