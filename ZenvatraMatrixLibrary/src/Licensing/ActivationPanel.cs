@@ -38,69 +38,68 @@ namespace Zenvatra.MatrixLibrary.Licensing
         {
             base.OnPaint(e);
 
-            int left, bottom, left2, bottom2;
+            int topHeight, bottomHeight, leftWidth, rightWidth;
             Bitmap bm;
             Graphics g = e.Graphics;
 
-            // left2 and bottom2 are the widths of the left and right columns; left and bottom are
-            // the heights of the top and bottom rows.
-            bottom2 = 14;
-            left2 = 14;
-            left = 8;
-            bottom = 14;
+            // The widths of the left and right columns and the heights of the top and bottom rows.
+            rightWidth = 14;
+            leftWidth = 14;
+            topHeight = 8;
+            bottomHeight = 14;
             bm = bitmapShadow;
             Rectangle rectClient = this.ClientRectangle;
 
             // Clamping to at least 1 keeps every crop rectangle non-empty.
-            if (left2 < 1)
-                left2 = 1;
-            if (bottom2 < 1)
-                bottom2 = 1;
-            if (left < 1)
-                left = 1;
-            if (bottom < 1)
-                bottom = 1;
+            if (leftWidth < 1)
+                leftWidth = 1;
+            if (rightWidth < 1)
+                rightWidth = 1;
+            if (topHeight < 1)
+                topHeight = 1;
+            if (bottomHeight < 1)
+                bottomHeight = 1;
 
             // A client area narrower than 28 or shorter than 22 pixels would make the corners
             // overlap, so nothing is drawn.
-            if (rectClient.Width < (left2 + bottom2))
+            if (rectClient.Width < (leftWidth + rightWidth))
             {
                 return;
             }
-            if (rectClient.Height < (left + bottom))
+            if (rectClient.Height < (topHeight + bottomHeight))
             {
                 return;
             }
 
             // Cropping to 32bpp ARGB keeps the corner's alpha for blending.
-            using (Image bm_shadowTL = GraphicsHelper.CropBitmap(bm, new Rectangle(0, 0, left2, left), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            using (Image bm_shadowTL = GraphicsHelper.CropBitmap(bm, new Rectangle(0, 0, leftWidth, topHeight), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
             {
                 g.DrawImage(bm_shadowTL, 0, 0);
             }
 
-            using (Image bm_shadowTR = GraphicsHelper.CropBitmap(bm, new Rectangle(bm.Width - bottom2, 0, bottom2, left), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            using (Image bm_shadowTR = GraphicsHelper.CropBitmap(bm, new Rectangle(bm.Width - rightWidth, 0, rightWidth, topHeight), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
             {
-                g.DrawImage(bm_shadowTR, rectClient.Right - bottom2, 0);
+                g.DrawImage(bm_shadowTR, rectClient.Right - rightWidth, 0);
             }
 
-            using (Image bm_shadowBR = GraphicsHelper.CropBitmap(bm, new Rectangle(bm.Width - bottom2, bm.Height - bottom, bottom2, bottom), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            using (Image bm_shadowBR = GraphicsHelper.CropBitmap(bm, new Rectangle(bm.Width - rightWidth, bm.Height - bottomHeight, rightWidth, bottomHeight), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
             {
-                g.DrawImage(bm_shadowBR, rectClient.Right - bottom2, rectClient.Bottom - bottom);
+                g.DrawImage(bm_shadowBR, rectClient.Right - rightWidth, rectClient.Bottom - bottomHeight);
             }
 
-            using (Image bm_shadowBL = GraphicsHelper.CropBitmap(bm, new Rectangle(0, bm.Height - bottom, left2, bottom), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            using (Image bm_shadowBL = GraphicsHelper.CropBitmap(bm, new Rectangle(0, bm.Height - bottomHeight, leftWidth, bottomHeight), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
             {
-                g.DrawImage(bm_shadowBL, 0, rectClient.Bottom - bottom);
+                g.DrawImage(bm_shadowBL, 0, rectClient.Bottom - bottomHeight);
             }
 
             // The source span is one pixel short of the middle strip. For example, a 40-pixel-wide
             // bitmap gives 40 - 14 - 14 - 1 = 11 source pixels, stretched across clientWidth - 28.
-            g.DrawImage(bm as Image, new RectangleF(left2, 0, (rectClient.Width - left2 - bottom2), left), new RectangleF(left2, 0, (bm.Width - left2 - bottom2 - 1), left), GraphicsUnit.Pixel);
-            g.DrawImage(bm as Image, new RectangleF(left2, rectClient.Bottom - bottom, (rectClient.Width - left2 - bottom2), bottom), new RectangleF(left2, bm.Height - bottom, (bm.Width - left2 - bottom2 - 1), bottom), GraphicsUnit.Pixel);
-            g.DrawImage(bm as Image, new RectangleF(0, left, left2, (rectClient.Height - left - bottom)), new RectangleF(0, left, left2, (bm.Height - left - bottom - 1)), GraphicsUnit.Pixel);
-            g.DrawImage(bm as Image, new RectangleF(rectClient.Right - bottom2, left, bottom2, (rectClient.Height - left - bottom)), new RectangleF(bm.Width - bottom2, left, bottom2, (bm.Height - left - bottom - 1)), GraphicsUnit.Pixel);
+            g.DrawImage(bm, new RectangleF(leftWidth, 0, (rectClient.Width - leftWidth - rightWidth), topHeight), new RectangleF(leftWidth, 0, (bm.Width - leftWidth - rightWidth - 1), topHeight), GraphicsUnit.Pixel);
+            g.DrawImage(bm, new RectangleF(leftWidth, rectClient.Bottom - bottomHeight, (rectClient.Width - leftWidth - rightWidth), bottomHeight), new RectangleF(leftWidth, bm.Height - bottomHeight, (bm.Width - leftWidth - rightWidth - 1), bottomHeight), GraphicsUnit.Pixel);
+            g.DrawImage(bm, new RectangleF(0, topHeight, leftWidth, (rectClient.Height - topHeight - bottomHeight)), new RectangleF(0, topHeight, leftWidth, (bm.Height - topHeight - bottomHeight - 1)), GraphicsUnit.Pixel);
+            g.DrawImage(bm, new RectangleF(rectClient.Right - rightWidth, topHeight, rightWidth, (rectClient.Height - topHeight - bottomHeight)), new RectangleF(bm.Width - rightWidth, topHeight, rightWidth, (bm.Height - topHeight - bottomHeight - 1)), GraphicsUnit.Pixel);
             // The centre fill is drawn last, between all four edges.
-            g.DrawImage(bm as Image, new RectangleF(left2, left, (rectClient.Right - bottom2 - left2), (rectClient.Height - left - bottom)), new RectangleF(left2, left, (bm.Width - bottom2 - left2 - 1), (bm.Height - left - bottom - 1)), GraphicsUnit.Pixel);
+            g.DrawImage(bm, new RectangleF(leftWidth, topHeight, (rectClient.Right - rightWidth - leftWidth), (rectClient.Height - topHeight - bottomHeight)), new RectangleF(leftWidth, topHeight, (bm.Width - rightWidth - leftWidth - 1), (bm.Height - topHeight - bottomHeight - 1)), GraphicsUnit.Pixel);
         }
     }
     #endregion

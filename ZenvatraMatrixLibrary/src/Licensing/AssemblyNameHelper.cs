@@ -78,14 +78,14 @@ namespace Zenvatra.MatrixLibrary.Licensing
         int index = typeName.IndexOf(',');
         if (index > -1)
         {
-          string text1 = typeName.Substring(0, index);
-          string text2 = typeName.Substring(index + 1).Trim();
+          string className = typeName.Substring(0, index);
+          string assemblyName = typeName.Substring(index + 1).Trim();
 
           Assembly assembly = null;
 
           try
           {
-            assembly = Assembly.Load(text2);
+            assembly = Assembly.Load(assemblyName);
           }
           catch
           {
@@ -95,7 +95,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
           {
             try
             {
-              assembly = Assembly.Load(text2);
+              assembly = Assembly.Load(assemblyName);
             }
             catch
             {
@@ -108,8 +108,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
             {
               // This drops the Version field so that a loaded assembly with any version can match,
               // e.g. "Lib, Version=2.0, Culture=neutral" becomes "Lib,Culture=neutral".
-              text2 = Regex.Replace(text2, @",\s*Version\s?=\s?[0-9\.]*\s*", ",");
-              assembly = Assembly.Load(text2);
+              assemblyName = Regex.Replace(assemblyName, @",\s*Version\s?=\s?[0-9\.]*\s*", ",");
+              assembly = Assembly.Load(assemblyName);
             }
             catch
             {
@@ -117,14 +117,14 @@ namespace Zenvatra.MatrixLibrary.Licensing
           }
 
           // The scan of loaded assemblies is tried only for a bare simple name with no commas.
-          if ((assembly == null) && (text2.IndexOf(',') < 0))
+          if ((assembly == null) && (assemblyName.IndexOf(',') < 0))
           {
             Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
             for (int i = 0; i < assemblies.Length; i++)
             {
               Assembly tmp = assemblies[i];
 
-              if (String.Compare(tmp.GetName().Name, text2, true) == 0)
+              if (String.Compare(tmp.GetName().Name, assemblyName, true) == 0)
               {
                 assembly = tmp;
                 break;
@@ -134,10 +134,10 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
           if (assembly != null)
           {
-            type = assembly.GetType(text1, throwOnError, true);
+            type = assembly.GetType(className, throwOnError, true);
 
             if ((type == null) && (defaultNamespace != null))
-              type = assembly.GetType(defaultNamespace + text1, throwOnError, true);
+              type = assembly.GetType(defaultNamespace + className, throwOnError, true);
           }
         }
         else

@@ -330,33 +330,33 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
 		private static string ReadString(Stream stm, ref byte[] readBuffer)
 		{
-			byte[] array = new byte[4];
-			int num = stm.Read(array, 0, 4);
-			if (num != 4)
+			byte[] header = new byte[4];
+			int received = stm.Read(header, 0, 4);
+			if (received != 4)
 			{
 				throw new InvalidOperationException();
 			}
-			int num2 = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(array, 0));
-			if (num2 == -1)
+			int length = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(header, 0));
+			if (length == -1)
 			{
 				return null;
 			}
-			if (readBuffer.Length < num2)
+			if (readBuffer.Length < length)
 			{
-				readBuffer = NetworkMessage.ReadExact(stm, num2);
-				return Encoding.UTF8.GetString(readBuffer, 0, num2);
+				readBuffer = NetworkMessage.ReadExact(stm, length);
+				return Encoding.UTF8.GetString(readBuffer, 0, length);
 			}
 			int total = 0;
-			while (total < num2)
+			while (total < length)
 			{
-				int read = stm.Read(readBuffer, total, num2 - total);
+				int read = stm.Read(readBuffer, total, length - total);
 				if (read <= 0)
 				{
 					throw new InvalidOperationException("Incomplete message.");
 				}
 				total += read;
 			}
-			return Encoding.UTF8.GetString(readBuffer, 0, num2);
+			return Encoding.UTF8.GetString(readBuffer, 0, length);
 		}
 
 		private static byte[] ReadExact(Stream stream, int count)

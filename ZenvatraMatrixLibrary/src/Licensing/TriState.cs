@@ -257,21 +257,19 @@ namespace Zenvatra.MatrixLibrary.Licensing
 
       else if (destinationType == typeof(LicenseTier))
       {
-        TriState value6 = (TriState)value;
-        return value6.Value;
+        return ((TriState)value).Value;
       }
 
       else if (destinationType == typeof(InstanceDescriptor))
       {
         // The designer serializes the value as a call to the TriState(LicenseTier) constructor, so
         // that constructor must stay public.
-        TriState value1 = (TriState)value;
         object[] arguments = new object[1];
-        arguments[0] = value1.Value;
+        arguments[0] = ((TriState)value).Value;
         Type[] types = new Type[1];
         types[0] = typeof(LicenseTier);
-        ConstructorInfo info1 = typeof(TriState).GetConstructor(types);
-        return new InstanceDescriptor(info1, arguments);
+        ConstructorInfo constructor = typeof(TriState).GetConstructor(types);
+        return new InstanceDescriptor(constructor, arguments);
       }
 
       return base.ConvertTo(context, culture, value, destinationType);

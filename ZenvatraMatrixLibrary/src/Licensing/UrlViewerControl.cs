@@ -144,16 +144,16 @@ namespace Zenvatra.MatrixLibrary.Licensing
 		    }
 			if ( LicenseHelper.A( base.Text ) )
 			{
-				using ( SolidBrush brush2 = new SolidBrush( this.ForeColor ) )
+				using ( SolidBrush brush = new SolidBrush( this.ForeColor ) )
 				{
-					e.Graphics.DrawString( "*Will display URL in browser.*", this.Font, brush2, 0f, 0f, StringFormat.GenericDefault );
+					e.Graphics.DrawString( "*Will display URL in browser.*", this.Font, brush, 0f, 0f, StringFormat.GenericDefault );
 				}
 			}
 			else
 			{
-				using ( SolidBrush brush3 = new SolidBrush( this.ForeColor ) )
+				using ( SolidBrush brush = new SolidBrush( this.ForeColor ) )
 				{
-					e.Graphics.DrawString( base.Text, this.Font, brush3, new RectangleF( 0, 0, this.Width, this.Height ), StringFormat.GenericDefault );
+					e.Graphics.DrawString( base.Text, this.Font, brush, new RectangleF( 0, 0, this.Width, this.Height ), StringFormat.GenericDefault );
 				}
 			}
 		}
