@@ -1,5 +1,6 @@
 // Stand-in for the help viewer (dexplore.exe), a host program that is not rebuilt here.
-// It prints the arguments it was started with, one per line, so that ShowHelp's HELP job can run.
+// It prints the arguments it was started with, one per line, so that what ShowHelp's HELP
+// argument starts can be seen.
 using System;
 
 internal static class Program
