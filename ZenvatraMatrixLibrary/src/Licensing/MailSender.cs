@@ -116,10 +116,10 @@ namespace Zenvatra.MatrixLibrary.Licensing
 					Marshal.StructureToPtr(file, mapiMessage.Files, false);
 					mapiMessage.FileCount = 1u;
 				}
-				int num = MapiNative.MAPISendMail(IntPtr.Zero, IntPtr.Zero, ref mapiMessage, 9, 0);
+				int result = MapiNative.MAPISendMail(IntPtr.Zero, IntPtr.Zero, ref mapiMessage, 9, 0);
 				// Read right after the call, before other interop can overwrite the last error.
 				int lastWin = Marshal.GetLastWin32Error();
-				Marshal.ThrowExceptionForHR(num);
+				Marshal.ThrowExceptionForHR(result);
 				if (lastWin != 0)
 				{
 					Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());

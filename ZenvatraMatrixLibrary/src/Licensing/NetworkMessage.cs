@@ -322,10 +322,10 @@ namespace Zenvatra.MatrixLibrary.Licensing
 				}, 0, 4);
 				return;
 			}
-			byte[] array = Encoding.UTF8.GetBytes(value);
-			byte[] bytes = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(array.Length));
+			byte[] encoded = Encoding.UTF8.GetBytes(value);
+			byte[] bytes = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(encoded.Length));
 			stm.Write(bytes, 0, bytes.Length);
-			stm.Write(array, 0, array.Length);
+			stm.Write(encoded, 0, encoded.Length);
 		}
 
 		private static string ReadString(Stream stm, ref byte[] readBuffer)
