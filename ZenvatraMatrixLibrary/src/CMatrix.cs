@@ -1530,22 +1530,21 @@ public partial class CVector : ICloneable, ISerializable, IDisposable
     /// Adopts the given pointer without copying. The vector then frees it on Dispose, so the caller
     /// must not free it or keep using it.
     /// </summary>
-    internal unsafe CVector(_NML_Complex* newa, int size)
+    internal unsafe CVector(_NML_Complex* data, int size)
     {
         mCells = size;
-        nativeData = newa;
+        nativeData = data;
     }
 
-    internal unsafe CVector(_NML_Complex* newa, int size, int step)
+    internal unsafe CVector(_NML_Complex* data, int size, int step)
     {
         mCells = size;
         // This constructor always allocates its own block, so the vector never shares memory with
         // the source.
-        _NML_Complex* realA = NativeMath._malloc_Complex((ulong)size);
-        nativeData = realA;
+        nativeData = NativeMath._malloc_Complex((ulong)size);
         // Copies size elements, reading the source every step elements. With step 1 this is a
         // plain copy; with Rows+1 it collects a diagonal.
-        NativeMath.cblas_zcopy(mCells, newa, step, realA, 1);
+        NativeMath.cblas_zcopy(mCells, data, step, nativeData, 1);
     }
 
     /// <summary>

@@ -56,21 +56,21 @@ namespace Zenvatra.MatrixLibrary
         /// Takes ownership of an existing buffer without copying; the caller must not free it
         /// separately or it will be freed twice.
         /// </summary>
-        internal unsafe Vector(double* newa, int size)
+        internal unsafe Vector(double* data, int size)
         {
             this.mCells = size;
-            this.Data = newa;
+            this.Data = data;
         }
 
         /// <summary>
         /// Gathers every step-th element from the source into a new contiguous buffer, e.g. size 3
         /// with step 2 copies source elements 0, 2 and 4.
         /// </summary>
-        internal unsafe Vector(double* newa, int size, int step)
+        internal unsafe Vector(double* data, int size, int step)
         {
             this.mCells = size;
             this.Data = NativeMath._malloc_double((ulong)size);
-            NativeMath.cblas_dcopy(this.mCells, newa, step, this.Data, 1);
+            NativeMath.cblas_dcopy(this.mCells, data, step, this.Data, 1);
         }
 
         /// <summary>
