@@ -595,17 +595,6 @@ namespace Zenvatra.MatrixLibrary
 		}
 
 		/// <summary>
-		/// The row pointers under the name the enumerator reads the index base from.
-		/// </summary>
-		internal unsafe int* ia
-		{
-			get
-			{
-				return rowPointers;
-			}
-		}
-
-		/// <summary>
 		/// The number of stored entries.
 		/// </summary>
 		internal unsafe int NumElements

@@ -29,7 +29,7 @@ namespace Zenvatra.MatrixLibrary
 			this._ipHi = matrix.NumElements;
 			this._ip = -1;
 			// Reads the first row pointer to get the index base (0 or 1) of the stored indices.
-			this._base = *matrix.ia;
+			this._base = *matrix.rowPointers;
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace Zenvatra.MatrixLibrary
 				return false;
 			}
 			this._ip++;
-			while (this._matrix.ia[this._row + 1] - this._base <= this._ip)
+			while (this._matrix.rowPointers[this._row + 1] - this._base <= this._ip)
 			{
 				this._row++;
 			}
