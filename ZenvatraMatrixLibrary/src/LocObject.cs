@@ -3,16 +3,16 @@
 /// </summary>
 internal class LocObject
 {
-    static object _o = null;
+    static object _default = null;
     public static object Default
     {
         get
         {
             // The object is created on the first read of Default, and later reads return that same
             // instance.
-            if (_o == null)
-                System.Threading.Interlocked.CompareExchange(ref _o, new object(), null);
-            return _o;
+            if (_default == null)
+                System.Threading.Interlocked.CompareExchange(ref _default, new object(), null);
+            return _default;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Runtime.ExceptionServices;
 using System.Security.Permissions;
-using System.Runtime.InteropServices;
 using System.Security;
 using System;
 
