@@ -55,17 +55,17 @@ namespace Zenvatra.MatrixLibrary.Licensing
       this.ContentPanel.SuspendLayout();
       this._activationPanel.SuspendLayout();
       this.SuspendLayout();
-      this.SidePanel.Controls.Add((Control) this._copyToEmail);
-      this.SidePanel.Controls.Add((Control) this._copyToClipboard);
+      this.SidePanel.Controls.Add(this._copyToEmail);
+      this.SidePanel.Controls.Add(this._copyToClipboard);
       this.SidePanel.Location = new System.Drawing.Point(0, 0);
       this.SidePanel.Size = new System.Drawing.Size(170, 421);
       this.SidePanel.TabIndex = 0;
-      this.SidePanel.Controls.SetChildIndex((Control) this._copyToClipboard, 0);
-      this.SidePanel.Controls.SetChildIndex((Control) this._copyToEmail, 0);
-      this.ContentPanel.Controls.Add((Control) this._warning);
-      this.ContentPanel.Controls.Add((Control) this._activateManuallyNotice);
-      this.ContentPanel.Controls.Add((Control) this._activationPanel);
-      this.ContentPanel.Controls.Add((Control) this._activateTitle);
+      this.SidePanel.Controls.SetChildIndex(this._copyToClipboard, 0);
+      this.SidePanel.Controls.SetChildIndex(this._copyToEmail, 0);
+      this.ContentPanel.Controls.Add(this._warning);
+      this.ContentPanel.Controls.Add(this._activateManuallyNotice);
+      this.ContentPanel.Controls.Add(this._activationPanel);
+      this.ContentPanel.Controls.Add(this._activateTitle);
       this.ContentPanel.Location = new System.Drawing.Point(170, 0);
       this.ContentPanel.Size = new System.Drawing.Size(514, 421);
       this._activateTitle.AutoSize = true;
@@ -79,14 +79,14 @@ namespace Zenvatra.MatrixLibrary.Licensing
       this._activateTitle.SetThemeKey((string) null);
       this._activateTitle.SetWordWrap(false);
       this._activationPanel.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-      this._activationPanel.Controls.Add((Control) this._machineProfile);
-      this._activationPanel.Controls.Add((Control) this._activationCode);
-      this._activationPanel.Controls.Add((Control) this._machineCodeLabel);
-      this._activationPanel.Controls.Add((Control) this._machineCode);
-      this._activationPanel.Controls.Add((Control) this._machineProfileLabel);
-      this._activationPanel.Controls.Add((Control) this._activationCodeLabel);
-      this._activationPanel.Controls.Add((Control) this._serialNumberLabel);
-      this._activationPanel.Controls.Add((Control) this._serialNumber);
+      this._activationPanel.Controls.Add(this._machineProfile);
+      this._activationPanel.Controls.Add(this._activationCode);
+      this._activationPanel.Controls.Add(this._machineCodeLabel);
+      this._activationPanel.Controls.Add(this._machineCode);
+      this._activationPanel.Controls.Add(this._machineProfileLabel);
+      this._activationPanel.Controls.Add(this._activationCodeLabel);
+      this._activationPanel.Controls.Add(this._serialNumberLabel);
+      this._activationPanel.Controls.Add(this._serialNumber);
       this._activationPanel.Location = new System.Drawing.Point(13, 125);
       this._activationPanel.Name = "_activationPanel";
       this._activationPanel.SetGlassStyle(true);
@@ -238,22 +238,22 @@ namespace Zenvatra.MatrixLibrary.Licensing
       this._activateManuallyNotice.Text = ResourceText.Get("UI_ActivateManuallyNotice", (object[]) new string[1]{ ((LicenseRecordSet) this).GetHostForm().GetContext().GetProduct().GetName() });
       // Buttons are added in this order: Cancel, Activate, Go Back. Enter triggers Activate and
       // Escape triggers Go Back.
-      Button button1 = this.AddButton("UI_Cancel", 30);
-      button1.Click += new System.EventHandler(this.OnCancelClick);
-      Button button2 = this.AddButton("UI_Activate");
-      button2.Click += new System.EventHandler(this.OnActivateClick);
-      ((LicenseRecordSet) this).GetHostForm().AcceptButton = (IButtonControl) button2;
-      Button button3 = this.AddButton("UI_GoBack");
-      button3.Click += new System.EventHandler(this.OnGoBackClick);
-      ((LicenseRecordSet) this).GetHostForm().CancelButton = (IButtonControl) button3;
+      Button cancelButton = this.AddButton("UI_Cancel", 30);
+      cancelButton.Click += new System.EventHandler(this.OnCancelClick);
+      Button activateButton = this.AddButton("UI_Activate");
+      activateButton.Click += new System.EventHandler(this.OnActivateClick);
+      ((LicenseRecordSet) this).GetHostForm().AcceptButton = activateButton;
+      Button goBackButton = this.AddButton("UI_GoBack");
+      goBackButton.Click += new System.EventHandler(this.OnGoBackClick);
+      ((LicenseRecordSet) this).GetHostForm().CancelButton = goBackButton;
       // The designer items are only placeholders and are replaced by the limit's profiles.
       this._machineProfile.Items.Clear();
       foreach (LicenseProfile writable in limit.GetProfiles())
-        this._machineProfile.Items.Add((object) writable);
+        this._machineProfile.Items.Add(writable);
       // An empty profile list gets a single placeholder string. This keeps SelectedIndex 0 valid
       // and SelectedItem non-null for the copy handlers.
       if (this._machineProfile.Items.Count == 0)
-        this._machineProfile.Items.Add((object) ResourceText.Get("M_ProfileNone"));
+        this._machineProfile.Items.Add(ResourceText.Get("M_ProfileNone"));
       this._machineProfile.SelectedIndex = 0;
       // With only one entry there is nothing to choose, so the list is disabled.
       this._machineProfile.Enabled = this._machineProfile.Items.Count != 1;

@@ -48,11 +48,11 @@ namespace Zenvatra.MatrixLibrary.Licensing
       this.SuspendLayout();
       this.SidePanel.Location = new System.Drawing.Point(0, 0);
       this.SidePanel.Size = new System.Drawing.Size(170, 421);
-      this.ContentPanel.Controls.Add((Control) this._requiredIcon);
-      this.ContentPanel.Controls.Add((Control) this._requiredSummary);
-      this.ContentPanel.Controls.Add((Control) this._summaryNotice);
-      this.ContentPanel.Controls.Add((Control) this._requiredTitle);
-      this.ContentPanel.Controls.Add((Control) this._activateTitle);
+      this.ContentPanel.Controls.Add(this._requiredIcon);
+      this.ContentPanel.Controls.Add(this._requiredSummary);
+      this.ContentPanel.Controls.Add(this._summaryNotice);
+      this.ContentPanel.Controls.Add(this._requiredTitle);
+      this.ContentPanel.Controls.Add(this._activateTitle);
       this.ContentPanel.Location = new System.Drawing.Point(170, 0);
       this.ContentPanel.Size = new System.Drawing.Size(514, 421);
       this._activateTitle.AutoSize = true;
@@ -153,7 +153,7 @@ namespace Zenvatra.MatrixLibrary.Licensing
       label.AutoSize = true;
       label.Text = text;
       label.TextAlign = System.Drawing.ContentAlignment.TopLeft;
-      this.ContentPanel.Controls.Add((Control) label);
+      this.ContentPanel.Controls.Add(label);
       // An over-wide bullet is fixed to the content width minus 62 and given twice its single-line
       // height. This allows for at most two lines of text.
       if (label.Width > this.ContentPanel.Width - 62)
