@@ -24,8 +24,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 		private System.Windows.Forms.PictureBox _icon;
 		private TextLabel _noticeLabel;
 		private System.Windows.Forms.GroupBox _credentialsGroup;
-		private TextLabel _label3;
-		private TextLabel _label2;
+		private TextLabel _passwordLabel;
+		private TextLabel _usernameLabel;
 		private System.Windows.Forms.PictureBox _tellMeMoreIcon;
 		private TextLabel _adminNotice;
 		private ActivationCodeBox _password;
@@ -108,8 +108,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			this._cancel = new System.Windows.Forms.Button();
 			this._controlHost = new HostPanel();
 			this._credentialsGroup = new System.Windows.Forms.GroupBox();
-			this._label3 = new Zenvatra.MatrixLibrary.Licensing.TextLabel();
-			this._label2 = new Zenvatra.MatrixLibrary.Licensing.TextLabel();
+			this._passwordLabel = new Zenvatra.MatrixLibrary.Licensing.TextLabel();
+			this._usernameLabel = new Zenvatra.MatrixLibrary.Licensing.TextLabel();
 			this._tellMeMoreIcon = new System.Windows.Forms.PictureBox();
 			this._adminNotice = new Zenvatra.MatrixLibrary.Licensing.TextLabel();
 			this._password = new Zenvatra.MatrixLibrary.Licensing.ActivationCodeBox();
@@ -158,8 +158,8 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			// 
 			// _credentialsGroup
 			// 
-			this._credentialsGroup.Controls.Add(this._label3);
-			this._credentialsGroup.Controls.Add(this._label2);
+			this._credentialsGroup.Controls.Add(this._passwordLabel);
+			this._credentialsGroup.Controls.Add(this._usernameLabel);
 			this._credentialsGroup.Controls.Add(this._tellMeMoreIcon);
 			this._credentialsGroup.Controls.Add(this._adminNotice);
 			this._credentialsGroup.Controls.Add(this._password);
@@ -172,29 +172,29 @@ namespace Zenvatra.MatrixLibrary.Licensing
 			this._credentialsGroup.TabStop = false;
 			this._credentialsGroup.Text = "#UI_Credentials";
 			// 
-			// _label3
+			// _passwordLabel
 			// 
-			this._label3.AutoSize = true;
-			this._label3.Cursor = System.Windows.Forms.Cursors.Default;
-			this._label3.Location = new System.Drawing.Point(12, 68);
-			this._label3.Name = "shadowLabel3";
-			this._label3.Size = new System.Drawing.Size(74, 15);
-			this._label3.TabIndex = 2;
-			this._label3.Text = "#UI_Password";
-			this._label3.SetTheme(null);
-			this._label3.SetUseMnemonic(false);
+			this._passwordLabel.AutoSize = true;
+			this._passwordLabel.Cursor = System.Windows.Forms.Cursors.Default;
+			this._passwordLabel.Location = new System.Drawing.Point(12, 68);
+			this._passwordLabel.Name = "shadowLabel3";
+			this._passwordLabel.Size = new System.Drawing.Size(74, 15);
+			this._passwordLabel.TabIndex = 2;
+			this._passwordLabel.Text = "#UI_Password";
+			this._passwordLabel.SetTheme(null);
+			this._passwordLabel.SetUseMnemonic(false);
 			// 
-			// _label2
+			// _usernameLabel
 			// 
-			this._label2.AutoSize = true;
-			this._label2.Cursor = System.Windows.Forms.Cursors.Default;
-			this._label2.Location = new System.Drawing.Point(12, 19);
-			this._label2.Name = "shadowLabel2";
-			this._label2.Size = new System.Drawing.Size(76, 15);
-			this._label2.TabIndex = 0;
-			this._label2.Text = "#UI_Username";
-			this._label2.SetTheme(null);
-			this._label2.SetUseMnemonic(false);
+			this._usernameLabel.AutoSize = true;
+			this._usernameLabel.Cursor = System.Windows.Forms.Cursors.Default;
+			this._usernameLabel.Location = new System.Drawing.Point(12, 19);
+			this._usernameLabel.Name = "shadowLabel2";
+			this._usernameLabel.Size = new System.Drawing.Size(76, 15);
+			this._usernameLabel.TabIndex = 0;
+			this._usernameLabel.Text = "#UI_Username";
+			this._usernameLabel.SetTheme(null);
+			this._usernameLabel.SetUseMnemonic(false);
 			// 
 			// _tellMeMoreIcon
 			// 
