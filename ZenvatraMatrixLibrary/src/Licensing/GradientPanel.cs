@@ -248,20 +248,20 @@ namespace Zenvatra.MatrixLibrary.Licensing
                     case ServerMode.a:
                         {
                             base.OnPaint(e);
-                            var linearGradientBrush2 = new LinearGradientBrush(clientRectangle, BackColor, GradientColor, gradientAngle);
+                            var linearGradientBrush = new LinearGradientBrush(clientRectangle, BackColor, GradientColor, gradientAngle);
                             try
                             {
-                                linearGradientBrush2.WrapMode = WrapMode.TileFlipXY;
+                                linearGradientBrush.WrapMode = WrapMode.TileFlipXY;
                                 // Positions start as all zeros, so only [1] and [2] are set. The
                                 // blend must begin at 0 and end at 1, or assigning it throws.
                                 var colorBlend = new ColorBlend(3) { Colors = new Color[3] { BackColor, GradientColor, BackColor }, Positions = { [1] = 0.5f, [2] = 1f } };
-                                linearGradientBrush2.InterpolationColors = colorBlend;
-                                e.Graphics.FillRectangle(linearGradientBrush2, clientRectangle);
+                                linearGradientBrush.InterpolationColors = colorBlend;
+                                e.Graphics.FillRectangle(linearGradientBrush, clientRectangle);
                                 break;
                             }
                             finally
                             {
-                                linearGradientBrush2?.Dispose();
+                                linearGradientBrush?.Dispose();
                             }
                         }
 
